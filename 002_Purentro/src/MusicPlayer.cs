@@ -311,7 +311,7 @@ namespace raldalia
         //演奏スレッド
         private void PlayThread(object sender, DoWorkEventArgs e)
         {
-            LogWriter.Instance.Out("MusicPlayer:PlayThread:Start", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MusicPlayer:PlayThread:Start", LogWriter.LogLevel.levelMore);
             try
             {
                 PlayInfo playinfo = new PlayInfo();
@@ -362,7 +362,7 @@ namespace raldalia
                             }
 
                             this._playtick[t] += midiinfo.Delta;
-                            if (midiinfo.Event == EventType.SysEx)
+                            if (midiinfo.Event == EventType.typeSysEx)
                             {//SysExeならHDRバッファを準備して送信
                                 Win32MIDI.MIDIHDR hdr = new Win32MIDI.MIDIHDR();
                                 IntPtr ptr = Marshal.AllocCoTaskMem(midiinfo.Data.Count());
@@ -374,11 +374,11 @@ namespace raldalia
                                 this._midiout.SendLongMessage(hdr);
                                 Marshal.FreeCoTaskMem(ptr);
                             }
-                            else if (midiinfo.Event != EventType.MetaInfo)
+                            else if (midiinfo.Event != EventType.typeMeta)
                             {
                                 if (playinfo.NextTime[t] < playinfo.RealtimeBase)
                                 {
-                                    if (midiinfo.Event != EventType.NoteOn)
+                                    if (midiinfo.Event != EventType.typeNoteOn)
                                     {
                                         this._midiout.SendShortMessage(
                                             midiinfo.State, midiinfo.Channel,
@@ -393,11 +393,11 @@ namespace raldalia
                                         this._player_output.ProcTrack(midiinfo);
                                 }
 
-                                if (midiinfo.Event == EventType.NoteOn || midiinfo.Event == EventType.NoteOff)
+                                if (midiinfo.Event == EventType.typeNoteOn || midiinfo.Event == EventType.typeNoteOff)
                                     playinfo.EventBuffer.AddEvent(t, midiinfo);
 
 
-                                if (midiinfo.Event == EventType.Control && midiinfo.Data[0] == 0x07)
+                                if (midiinfo.Event == EventType.typeCtrlChange && midiinfo.Data[0] == 0x07)
                                 {
                                     foreach (MusicTrack item in this._music.MusicTracks)
                                     {
@@ -463,13 +463,13 @@ namespace raldalia
             {
                 this._play_worker = null;
                 this.Stop();
-                LogWriter.Instance.Out("MusicPlayer:PlayThread:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MusicPlayer:PlayThread:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
 
                 if (this.OnError != null)
                     this.OnError(this, new ErrorEventArgs() { Message = ex.Message });
             }
-            LogWriter.Instance.Out("MusicPlayer:PlayThread:End", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MusicPlayer:PlayThread:End", LogWriter.LogLevel.levelMore);
 
         }
 
@@ -555,7 +555,7 @@ namespace raldalia
                 //後で訂正されるべきノートオン・オフ
                 //それ以外のイベントは戻らなくて良い
 
-                if (musicevent.Event == EventType.NoteOn &&
+                if (musicevent.Event == EventType.typeNoteOn &&
                     musicevent.Data[1] != 0)
                 {
                     //NoteOn
@@ -564,8 +564,8 @@ namespace raldalia
                     if (!this._note[track].ContainsKey(musicevent.Data[0]))
                         this._note[track].Add(musicevent.Data[0], musicevent);
                 }
-                else if (musicevent.Event == EventType.NoteOff ||
-                    (musicevent.Event == EventType.NoteOn && musicevent.Data[1] == 0))
+                else if (musicevent.Event == EventType.typeNoteOff ||
+                    (musicevent.Event == EventType.typeNoteOn && musicevent.Data[1] == 0))
                 {
                     //NoteOff
                     if (this._note.ContainsKey(track) &&

@@ -134,7 +134,7 @@ namespace raldalia
 			if (result != null && result.HashValue != sb.ToString())
 			{
 				// ファイル更新
-				LogWriter.Instance.Out("MIDIFileInfoList:AddFileInfo:Hash not match", LogWriter.LogLevel.ERROR);
+				LogWriter.Instance.Out("MIDIFileInfoList:AddFileInfo:Hash not match", LogWriter.LogLevel.levelError);
 				this.Record.RemoveAt(xfind);
 				result = null;
 			}

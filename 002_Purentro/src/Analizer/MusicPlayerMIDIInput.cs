@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using PrilaLor;
-using PrilaLor.Music;
+using MusicEvent = PrilaLor.Music.MusicEvent;
+using EventType = PrilaLor.Music.EventType;
 
 namespace raldalia
 {
@@ -53,7 +54,7 @@ namespace raldalia
 		/// <param name="musicevent">イベント</param>
 		public void ProcTrack(MusicEvent musicevent)
 		{
-			if (musicevent.Event != EventType.NoteOn || musicevent.Data[1] == 0)
+			if (musicevent.Event != EventType.typeNoteOn || musicevent.Data[1] == 0)
 			{
 				return;
 			}
@@ -63,7 +64,7 @@ namespace raldalia
 				return;
 			}
 			_require.Add(new Input() { Note = note, Time = Environment.TickCount });
-			LogWriter.Instance.Out("Require:" + note, LogWriter.LogLevel.DIALOG);
+			LogWriter.Instance.Out("Require:" + note, LogWriter.LogLevel.levelMore);
 		}
 
 		/// <summary>
@@ -83,7 +84,7 @@ namespace raldalia
 						if (input.Time < Environment.TickCount - INTIME)
 						{
 							i++;
-							LogWriter.Instance.Out("Miss:" + input.Note, LogWriter.LogLevel.DIALOG);
+							LogWriter.Instance.Out("Miss:" + input.Note, LogWriter.LogLevel.levelMore);
 							continue;
 
 						}
@@ -93,7 +94,7 @@ namespace raldalia
 						{
 							_require.RemoveAt(inx);
 							i++;
-							LogWriter.Instance.Out("Hit:" + input.Note, LogWriter.LogLevel.DIALOG);
+							LogWriter.Instance.Out("Hit:" + input.Note, LogWriter.LogLevel.levelMore);
 							break;
 						}
 					}
@@ -126,7 +127,7 @@ namespace raldalia
 				lock (_inputs)
 				{
 					_inputs.Enqueue(new Input() { Note = note, Time = Environment.TickCount });
-					LogWriter.Instance.Out("Input:" + note, LogWriter.LogLevel.DIALOG);
+					LogWriter.Instance.Out("Input:" + note, LogWriter.LogLevel.levelMore);
 				}
 			}
 		}

@@ -276,8 +276,8 @@ namespace raldalia {
 				_parent.Children.Add(panel.Containts);
 			}
 			catch(ApplicationException ex) {
-				LogWriter.Instance.Out("MusicScoreDrawer:Draw:" + ex.Message, LogWriter.LogLevel.LOG_ERROR);
-				LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.LOG_ERROR);
+				LogWriter.Instance.Out("MusicScoreDrawer:Draw:" + ex.Message, LogWriter.LogLevel.levelError);
+				LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
 
 				if(OnError != null) {
 					OnError(this, new ErrorEventArgs { Message = ex.Message });
@@ -467,6 +467,8 @@ namespace raldalia {
 				y = GetYPos(note.GetYPos(i), top);
 				if(note.IsSharp(i)) {
 					DrawAccidental(surface, x - 7, y, MusicAccidental.accidentalSharp);
+				} else if(note.IsFlat(i)) {
+					DrawAccidental(surface, x - 7, y, MusicAccidental.accidentalFlat);
 				} else if(note.IsNatural(i)) {
 					DrawAccidental(surface, x - 7, y, MusicAccidental.accidentalNatural);
 				}
@@ -603,7 +605,7 @@ namespace raldalia {
 		private void DrawBarTuplet(Surface surface, double left, double top, double width, MusicBar bar,
 								   List<MusicBar.PosComponent> notes) {
 			if((notes.Count != 3) && (notes.Count != 5)) {
-				LogWriter.Instance.Out("DrawBarTuplet: Tuplet " + notes.Count, LogWriter.LogLevel.LOG_WARN);
+				LogWriter.Instance.Out("DrawBarTuplet: Tuplet " + notes.Count, LogWriter.LogLevel.levelNormal);
 				return;
 			}
 
@@ -907,7 +909,7 @@ namespace raldalia {
 		private void DrawAccidental(Surface surface, double left, double top, MusicAccidental accidental) {
 			ImageInfo imginfo = Info.GetImageInfo("Invalid");
 			switch(accidental) {
-				case MusicAccidental.accidentalInvalid:   // なし
+				case MusicAccidental.accidentalNone:   // なし
 					break;
 				case MusicAccidental.accidentalNatural:
 					imginfo = Info.GetImageInfo("Natural");

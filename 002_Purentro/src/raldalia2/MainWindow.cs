@@ -278,7 +278,7 @@ namespace raldalia
 
         private void ExecOpen(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecOpen:Command Open", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecOpen:Command Open", LogWriter.LogLevel.levelMore);
             string filename = "";
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Filter = Properties.Resources.OpenDialogFilter;
@@ -293,25 +293,25 @@ namespace raldalia
 
         private void ExecPrint(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecPrint:Command Print", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecPrint:Command Print", LogWriter.LogLevel.levelMore);
             this.PrintStaff();
         }
 
         private void ExecExit(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecClose:Command Exit", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecClose:Command Exit", LogWriter.LogLevel.levelMore);
             App.Current.Shutdown();
         }
 
         private void ExecCloseFile(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecClose:Command Close", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecClose:Command Close", LogWriter.LogLevel.levelMore);
             this.CloseInternal();
         }
 
         private void ExecHelp(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecHelp:Command Help", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecHelp:Command Help", LogWriter.LogLevel.levelMore);
             try
             {
                 string dir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -319,15 +319,15 @@ namespace raldalia
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:ExecHelp:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:ExecHelp:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
                 MessageBox.Show(this, Properties.Resources.HelpError + "[" + ex.Message + "]");
             }
         }
 
         private void ExecPlayList(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecPlayList:Command PlayList", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecPlayList:Command PlayList", LogWriter.LogLevel.levelMore);
             MusicFileInfoList fileinfo_list = this.LoadFileInfo();
             this._playlist = new PlayList(fileinfo_list);
             this._playlist.Owner = this;
@@ -350,8 +350,8 @@ namespace raldalia
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:LoadFileInfo:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:LoadFileInfo:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
             }
         }
 
@@ -363,7 +363,7 @@ namespace raldalia
 
         private void ExecOption(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecOption:Command Option", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecOption:Command Option", LogWriter.LogLevel.levelMore);
             OptionDialog option = new OptionDialog();
             uint mido_in = this._device_in;
             uint mido_out = this._player.DeviceOut;
@@ -382,7 +382,7 @@ namespace raldalia
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:ExecOption:" + ex.Message, LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:ExecOption:" + ex.Message, LogWriter.LogLevel.levelError);
             }
             this._device_in = (uint)option.MIDI_in;
             this._player.DeviceOut = (uint)option.MIDI_out;
@@ -398,7 +398,7 @@ namespace raldalia
 
         private void ExecAbout(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecAbout:Command Version", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecAbout:Command Version", LogWriter.LogLevel.levelMore);
             AboutDialog about = new AboutDialog();
             about.Owner = this;
             about.ShowDialog();
@@ -408,7 +408,7 @@ namespace raldalia
         {
             try
             {
-                LogWriter.Instance.Out("MainWindow:ExecPlay:Command Play", LogWriter.LogLevel.Debug);
+                LogWriter.Instance.Out("MainWindow:ExecPlay:Command Play", LogWriter.LogLevel.levelMore);
                 if (this._music == null)
                 {
                     return;
@@ -423,8 +423,8 @@ namespace raldalia
             }
             catch (ApplicationException ex)
             {
-                LogWriter.Instance.Out("MainWindow:PlayStart:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:PlayStart:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
                 MessageBox.Show(this, Properties.Resources.PlayError + "[" + ex.Message + "]");
             }
         }
@@ -445,7 +445,7 @@ namespace raldalia
 
         private void ExecStop(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecStop:Command Stop", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecStop:Command Stop", LogWriter.LogLevel.levelMore);
             try
             {
                 this._player.Stop();
@@ -457,8 +457,8 @@ namespace raldalia
             }
             catch (ApplicationException ex)
             {
-                LogWriter.Instance.Out("MainWindow:PlayStop:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:PlayStop:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
                 MessageBox.Show(this, Properties.Resources.StopError + "[" + ex.Message + "]");
             }
         }
@@ -479,7 +479,7 @@ namespace raldalia
 
         private void ExecPause(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecPause:Command Pause", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecPause:Command Pause", LogWriter.LogLevel.levelMore);
             this._player.Pause();
             this._player.SetTrackInfo(null);
             this._trackitems.Draggable = true;
@@ -503,7 +503,7 @@ namespace raldalia
 
         private void ExecNext(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecNext:Command Next", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecNext:Command Next", LogWriter.LogLevel.levelMore);
             if (this._drawer_info == null)
             {
                 return;
@@ -550,7 +550,7 @@ namespace raldalia
 
         private void ExecPrev(object sender, ExecutedRoutedEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:ExecPrev:Command Prev", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:ExecPrev:Command Prev", LogWriter.LogLevel.levelMore);
             if (this._drawer_info == null)
             {
                 return;
@@ -607,7 +607,7 @@ namespace raldalia
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:Window_Closing:Event Closing", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:Window_Closing:Event Closing", LogWriter.LogLevel.levelMore);
             this.CloseInternal();
             this.SaveConfig();
 
@@ -635,7 +635,7 @@ namespace raldalia
 
         private void OnDrop(Object sender, DragEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:OnDrop:Event Drop", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:OnDrop:Event Drop", LogWriter.LogLevel.levelMore);
             if (!e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 return;
@@ -811,11 +811,11 @@ namespace raldalia
             List<string> args = System.Environment.GetCommandLineArgs().ToList();
             if(args.FindIndex(x => x == "/debug") != -1)
             {
-                LogWriter.Instance.Level = PrilaLor.LogWriter.LogLevel.Trace;
+                LogWriter.Instance.Level = PrilaLor.LogWriter.LogLevel.levelMax;
             }
             else
             {
-                LogWriter.Instance.Level = PrilaLor.LogWriter.LogLevel.Error;
+                LogWriter.Instance.Level = PrilaLor.LogWriter.LogLevel.levelError;
             }
         }
 
@@ -884,8 +884,8 @@ namespace raldalia
             catch (System.IO.FileNotFoundException) { }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:LoadFileInfo:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:LoadFileInfo:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
             }
             return list;
         }
@@ -899,8 +899,8 @@ namespace raldalia
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:SaveFileInfo:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:SaveFileInfo:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
             }
         }
 
@@ -917,8 +917,8 @@ namespace raldalia
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:LoadDrumSettings:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:LoadDrumSettings:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
                 this._drumsettings.Initialize();
             }
         }
@@ -932,8 +932,8 @@ namespace raldalia
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:SaveDrumSettings:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:SaveDrumSettings:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
             }
         }
 
@@ -1022,14 +1022,14 @@ namespace raldalia
             }
             catch (System.IO.IOException ex)
             {
-                LogWriter.Instance.Out("MainWindow:Open:" + ex.Message, LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:Open:" + ex.Message, LogWriter.LogLevel.levelError);
                 MessageBox.Show(this, Properties.Resources.FileOpenError + "[" + this._currentfile + "]");
                 this._MRU.RemoveItem(this._currentfile);
             }
             catch (Exception ex)
             {
-                LogWriter.Instance.Out("MainWindow:Open:" + ex.Message, LogWriter.LogLevel.Error);
-                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.Error);
+                LogWriter.Instance.Out("MainWindow:Open:" + ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
                 MessageBox.Show(this, Properties.Resources.FileOpenError + "[" + ex.Message + "]");
             }
         }
@@ -1107,7 +1107,7 @@ namespace raldalia
 
         private void DrawThread(Object sender, DoWorkEventArgs e)
         {
-            LogWriter.Instance.Out("MainWindow:DrawThread:Start", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:DrawThread:Start", LogWriter.LogLevel.levelMore);
             while (true)
             {
                 if (this._drawend_event.WaitOne(0)) { break; }
@@ -1117,7 +1117,7 @@ namespace raldalia
                 }
                 Thread.Sleep(16);
             }
-            LogWriter.Instance.Out("MainWindow:DrawThread:End", LogWriter.LogLevel.Debug);
+            LogWriter.Instance.Out("MainWindow:DrawThread:End", LogWriter.LogLevel.levelMore);
         }
 
         private void DrawThreadUI()

@@ -22,6 +22,9 @@ namespace PrilaLor
         public static uint MM_MOM_CLOSE = 0x3C8;
         public static uint MM_MOM_DONE = 0x3C9;
 
+        // MIDIHDR dwFlags
+        public static uint MHDR_DONE = 0x00000001;   /* done bit */
+
         //For call back 
         public static uint CALLBACK_TYPEMASK = 0x70000;    /* callback type mask */
         public static uint CALLBACK_NULL = 0x00000; /* no callback */

@@ -49,8 +49,8 @@ namespace raldalia
             }
             catch (Exception Ex)
             {
-                LogWriter.Instance.Out("ConfigRaldalia:Load:" + Ex.Message, LogWriter.LogLevel.ERROR);
-                LogWriter.Instance.Out(Ex.ToString(), LogWriter.LogLevel.ERROR);
+                LogWriter.Instance.Out("ConfigRaldalia:Load:" + Ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(Ex.ToString(), LogWriter.LogLevel.levelError);
             }
 
             WindowX = GetDouble("UI", "WindowX", 100);
@@ -132,8 +132,8 @@ namespace raldalia
             }
             catch (Exception Ex)
             {
-                LogWriter.Instance.Out("MainWindow:SaveConfig:" + Ex.Message, LogWriter.LogLevel.ERROR);
-                LogWriter.Instance.Out(Ex.ToString(), LogWriter.LogLevel.ERROR);
+                LogWriter.Instance.Out("MainWindow:SaveConfig:" + Ex.Message, LogWriter.LogLevel.levelError);
+                LogWriter.Instance.Out(Ex.ToString(), LogWriter.LogLevel.levelError);
             }
         }
     }
