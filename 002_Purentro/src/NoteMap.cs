@@ -32,7 +32,8 @@ namespace raldalia
 
         public static int NoteToNo(string note)
         {
-            return _map.IndexOf(note) - 1;
+            int index = _map.IndexOf(note);
+            return (index <= 0) ? -1 : index - 1;
         }
     }
 }
