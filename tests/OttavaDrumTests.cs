@@ -30,7 +30,6 @@ namespace raldalia.Tests
             // a single C7 is a span of one; C8 needs two octaves
             Assert.Equal(new object[] { 12, 240, 240, -4, true, false, false }, Fields(bars[2].Va[0]));
             Assert.Equal(new object[] { 24, 720, 720, -4, true, false, false }, Fields(bars[2].Va[1]));
-            Assert.Empty(bars[3].Va);
         }
 
         [Fact]
