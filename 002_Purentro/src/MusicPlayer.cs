@@ -365,12 +365,13 @@ namespace raldalia
                             if (midiinfo.Event == EventType.typeSysEx)
                             {//SysExeならHDRバッファを準備して送信
                                 Win32MIDI.MIDIHDR hdr = new Win32MIDI.MIDIHDR();
-                                IntPtr ptr = Marshal.AllocCoTaskMem(midiinfo.Data.Count());
-                                Marshal.Copy(midiinfo.Data, 0, ptr, midiinfo.Data.Count());
+                                byte[] sysex = new byte[] { 0xF0 }.Concat(midiinfo.Data).ToArray();
+                                IntPtr ptr = Marshal.AllocCoTaskMem(sysex.Count());
+                                Marshal.Copy(sysex, 0, ptr, sysex.Count());
                                 hdr.lpData = ptr;
                                 hdr.dwFlags = 0;
-                                hdr.dwBufferLength = (uint)midiinfo.Data.Count();
-                                hdr.dwBytesRecorded = (uint)midiinfo.Data.Count();
+                                hdr.dwBufferLength = (uint)sysex.Count();
+                                hdr.dwBytesRecorded = (uint)sysex.Count();
                                 this._midiout.SendLongMessage(hdr);
                                 Marshal.FreeCoTaskMem(ptr);
                             }
@@ -385,7 +386,7 @@ namespace raldalia
                                             midiinfo.Data[0], midiinfo.Data.Count() <= 1 ? 0 : midiinfo.Data[1]);
                                     }
                                 }
-                                else if (!playinfo.IsmuteLast[t])
+                                else if (!playinfo.IsmuteLast[t] && !(midiinfo.Event == EventType.typeCtrlChange && midiinfo.Data[0] == 0x07))
                                 {
                                     if (this._trackinfo[t].IsRecord)
                                         this._player_input.ProcTrack(midiinfo);
