@@ -334,6 +334,13 @@ namespace raldalia {
 		}
 
 		private void DrawParen(Surface surface, double left, double top) {
+			ImageInfo upper = Info.GetImageInfo("ParenUpper");
+			ImageInfo lower = Info.GetImageInfo("ParenLower");
+			double from = top + upper.Height;
+			double to = from + 33 * Info.DisplayStaffs + MARGIN_STAFF * (Info.DisplayStaffs - 1);
+			surface.DrawImage(left, top, upper, 0, 0, AlignmentX.Left, AlignmentY.Top);
+			surface.DrawLine(left + upper.Width / 2, from, left + upper.Width / 2, to, BAR_LINETHICKNESS * 2, false);
+			surface.DrawImage(left, to, lower, 0, 0, AlignmentX.Left, AlignmentY.Top);
 		}
 
 		private void DrawLeftLine(Surface surface, double left, double top, bool doubleline) {

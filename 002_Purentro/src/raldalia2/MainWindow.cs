@@ -173,7 +173,6 @@ namespace raldalia
         private ConfigRaldalia _config = null;
         private Music _music = null;
         private MusicScore _score = null;
-        private uint _device_in = 0;
         private MusicPlayer _player = null;
         private MusicBarInfo _barinfo = null;
         private int _bar = 0;
@@ -365,7 +364,7 @@ namespace raldalia
         {
             LogWriter.Instance.Out("MainWindow:ExecOption:Command Option", LogWriter.LogLevel.levelMore);
             OptionDialog option = new OptionDialog();
-            uint mido_in = this._device_in;
+            uint mido_in = this._player.DeviceIn;
             uint mido_out = this._player.DeviceOut;
             DrumSettings drumsettings = new DrumSettings(this._drumsettings);
             option.Owner = this;
@@ -384,7 +383,7 @@ namespace raldalia
             {
                 LogWriter.Instance.Out("MainWindow:ExecOption:" + ex.Message, LogWriter.LogLevel.levelError);
             }
-            this._device_in = (uint)option.MIDI_in;
+            this._player.DeviceIn = (uint)option.MIDI_in;
             this._player.DeviceOut = (uint)option.MIDI_out;
             this._drumsettings = new DrumSettings(drumsettings);
         }

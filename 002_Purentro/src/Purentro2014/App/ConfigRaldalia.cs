@@ -90,6 +90,7 @@ namespace raldalia
             PlayListWidth = GetDouble("UI", "PlayListWidth", 640);
             PlayListHeight = GetDouble("UI", "PlayListHeight", 480);
 
+            MIDIin = (uint)GetInt("MIDI", "MIDIin", 0);
             MIDIout = (uint)GetInt("MIDI", "MIDIout", 0);
             Volume = GetDouble("MIDI", "Volume", 1.0F);
         }
@@ -120,6 +121,7 @@ namespace raldalia
             SetDouble("UI", "PlayListWidth", PlayListWidth);
             SetDouble("UI", "PlayListHeight", PlayListHeight);
 
+            SetInt("MIDI", "MIDIin", (int)MIDIin);
             SetInt("MIDI", "MIDIout", (int)MIDIout);
             SetDouble("MIDI", "Volume", Volume);
 
