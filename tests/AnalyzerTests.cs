@@ -95,6 +95,27 @@ namespace raldalia.Tests
         }
 
         [Fact]
+        public void AHeadKeepsItsAccidentalsAndDrumTypeWhenOtherHeadsAreAddedOrRemoved()
+        {
+            var note = new MusicNote();
+            note.AddStep(66);
+            note.SetSharp(0, true);
+            note.SetDrumType(0, DrumType.Cross);
+            note.AddStep(60);
+            note.AddStep(70);
+            note.SetFlat(2, true);
+            Assert.Equal(new[] { 60, 66, 70 }, Enumerable.Range(0, 3).Select(note.GetStep));
+            Assert.Equal(new[] { false, true, false }, Enumerable.Range(0, 3).Select(note.IsSharp));
+            Assert.Equal(new[] { DrumType.Circle, DrumType.Cross, DrumType.Circle }, Enumerable.Range(0, 3).Select(note.GetDrumType).ToArray());
+
+            note.RemoveStep(0);
+            Assert.Equal(new[] { 66, 70 }, Enumerable.Range(0, 2).Select(note.GetStep));
+            Assert.Equal(new[] { true, false }, Enumerable.Range(0, 2).Select(note.IsSharp));
+            Assert.Equal(new[] { false, true }, Enumerable.Range(0, 2).Select(note.IsFlat));
+            Assert.Equal(new[] { DrumType.Cross, DrumType.Circle }, Enumerable.Range(0, 2).Select(note.GetDrumType).ToArray());
+        }
+
+        [Fact]
         public void FlatKeysWriteFlatsAndNaturalsAgainstTheKey()
         {
             // F major: Bb4 is in the key, B4 needs a natural, Eb4 a flat; the same step an octave up is another line

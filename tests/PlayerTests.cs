@@ -175,6 +175,30 @@ namespace raldalia.Tests
         }
 
         [Fact]
+        public void AnyErrorInThePlayThreadIsReportedAndEndsPlaying()
+        {
+            // a player of its own: without the report, its Stop would wait for the play thread for ever
+            var player = new MusicPlayer();
+            Music music = Read(File(1, 480, Track(Tempo(0, 100000)), Track(On(0, 0, 60), Off(480, 0, 60))));
+            player.SetMusic(music);
+            player.SetTrackInfo(new ObservableCollection<MusicTrackInfo>(music.MusicTracks.Select((t, i) => new MusicTrackInfo { No = i })));
+            string error = null;
+            var reported = new ManualResetEvent(false);
+            player.OnError += (sender, e) => { error = e.Message; reported.Set(); };
+            bool thrown = false;
+            player.PropertyChanged += (sender, e) =>
+            {
+                if (!thrown && e.PropertyName == "RealTime") { thrown = true; throw new InvalidOperationException("listener failed"); }
+            };
+            player.Start();
+
+            Assert.True(reported.WaitOne(5000), "the error was not reported");
+            Assert.Equal("listener failed", error);
+            Assert.Equal(MusicPlayer.PlayingState.NotPlay, player.State);
+            player.Stop();
+        }
+
+        [Fact]
         public void SysExGoesOutAsALongMessage()
         {
             Play(Track(Ev(0, 0xF0, 5, 0x7E, 0x7F, 0x09, 0x01, 0xF7), On(0, 0, 60), Off(240, 0, 60)));

@@ -460,7 +460,7 @@ namespace raldalia
                 if (this.OnEnd != null)
                     this.OnEnd(this, new EndEventArgs());
             }
-            catch (ApplicationException ex)
+            catch (Exception ex)
             {
                 this._play_worker = null;
                 this.Stop();

@@ -887,7 +887,7 @@ namespace raldalia {
 				}
 				if(info.Onlyone == false) {
 					if(info.ContinueTo) {
-						if(nextflag) {
+						if(nextflag && last != -1) {
 							vainfo.RemoveAt(last);
 							last = -1;
 						}
@@ -895,6 +895,9 @@ namespace raldalia {
 							vainfo.Add(new VaInfo { X = x1 + margin, Y = top2, Surface = index });
 						}
 					} else if(last != -1) {
+						if(nextflag) {
+							vainfo[last].X = x1 + margin;
+						}
 						if(vainfo[last].X > x2) {
 							x2 = vainfo[last].X + Info.GetImageInfo("Head4").Width / 2;
 						}

@@ -1024,12 +1024,14 @@ namespace raldalia
                 LogWriter.Instance.Out("MainWindow:Open:" + ex.Message, LogWriter.LogLevel.levelError);
                 MessageBox.Show(this, Properties.Resources.FileOpenError + "[" + this._currentfile + "]");
                 this._MRU.RemoveItem(this._currentfile);
+                if (this._draw_worker == null) { this._currentfile = ""; this._music = null; }
             }
             catch (Exception ex)
             {
                 LogWriter.Instance.Out("MainWindow:Open:" + ex.Message, LogWriter.LogLevel.levelError);
                 LogWriter.Instance.Out(ex.ToString(), LogWriter.LogLevel.levelError);
                 MessageBox.Show(this, Properties.Resources.FileOpenError + "[" + ex.Message + "]");
+                if (this._draw_worker == null) { this._currentfile = ""; this._music = null; }
             }
         }
 

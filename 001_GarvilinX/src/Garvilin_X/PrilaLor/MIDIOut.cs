@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using PrilaLor.Properties;
 using System;
+using System.Threading;
 
 namespace PrilaLor
 {
@@ -75,9 +76,10 @@ namespace PrilaLor
 			Win32MIDI.midiOutPrepareHeader(_midiout, ref header, (uint)Marshal.SizeOf(typeof(Win32MIDI.MIDIHDR)));
 			Win32MIDI.midiOutLongMsg(_midiout, ref header, (uint)Marshal.SizeOf(typeof(Win32MIDI.MIDIHDR)));
 
-			do {
+			while ((Volatile.Read(ref header.dwFlags) & Win32MIDI.MHDR_DONE) != Win32MIDI.MHDR_DONE) {
 				// 再生完了を待つ
-			}while ((header.dwFlags & Win32MIDI.MHDR_DONE) != Win32MIDI.MHDR_DONE);
+				Thread.Sleep(1);
+			}
 
 			Win32MIDI.midiOutUnprepareHeader(_midiout, ref header, (uint)Marshal.SizeOf(typeof(Win32MIDI.MIDIHDR)));
 		}

@@ -84,12 +84,14 @@ namespace raldalia
 
         public void AddStep(int step)
         {
-            _steps.Add(new Head() { Step = step });
+            Head head = new Head() { Step = step };
+            _steps.Add(head);
             _steps.Sort((x, y) => x.Step - y.Step);
-            _sharp.Add(false);
-            _flat.Add(false);
-            _natural.Add(false);
-            _drumtype.Add(DrumType.Circle);
+            int no = _steps.IndexOf(head);
+            _sharp.Insert(no, false);
+            _flat.Insert(no, false);
+            _natural.Insert(no, false);
+            _drumtype.Insert(no, DrumType.Circle);
         }
 
         public int GetSteps()
@@ -110,6 +112,10 @@ namespace raldalia
         public void RemoveStep(int no)
         {
             _steps.RemoveAt(no);
+            _sharp.RemoveAt(no);
+            _flat.RemoveAt(no);
+            _natural.RemoveAt(no);
+            _drumtype.RemoveAt(no);
         }
 
         public int GetYPos(int no)

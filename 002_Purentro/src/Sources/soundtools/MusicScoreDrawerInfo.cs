@@ -176,16 +176,18 @@ namespace raldalia
                     var cnts = new List<int>();
                     var list_clefs = new List<bool>();
                     var list_times = new List<bool>();
+                    int line_tn = tn;
+                    int line_tb = tb;
                     for (int j = 0; j < step; j++)
                     {
                         bool clefkey_header = (j == 0);
                         bool time_header = false;
-                        if (this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum].TimeNotes != tn
-                            || this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum].TimeBase != tb)
+                        if (this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum + j].TimeNotes != line_tn
+                            || this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum + j].TimeBase != line_tb)
                         {
                             time_header = true;
-                            tn = this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum].TimeNotes;
-                            tb = this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum].TimeBase;
+                            line_tn = this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum + j].TimeNotes;
+                            line_tb = this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum + j].TimeBase;
                         }
 
                         int count = 0;
@@ -254,6 +256,8 @@ namespace raldalia
                 }
                 this.BarsPerLine.Add(step);
                 bars_sum += step;
+                tn = this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum - 1].TimeNotes;
+                tb = this.Score.Staffs[this.TrackInfo[0].No].Bars[bars_sum - 1].TimeBase;
             }
         }
 
