@@ -145,14 +145,20 @@ namespace raldalia.Tests
         [Fact]
         public void ATracksVolumeScalesItsControlChange7()
         {
-            Play(Track(Ev(0, 0xB0, 7, 100), On(0, 0, 60), Off(2880, 0, 60)));
-            WaitUntil(() => { _sent.AddRange(Sent()); return _sent.Contains(Msg(0x90, 60, 100)); });
+            // tracks 1 and 2 share channel 0, whose control change 7 is on track 1; channel 1 (track 3) has none: 100
+            Play(Track(Ev(0, 0xB0, 7, 80), On(0, 0, 60), Off(2880, 0, 60)), Track(On(0, 0, 64), Off(2880, 0, 64)),
+                 Track(On(0, 1, 67), Off(2880, 1, 67)));
+            WaitUntil(() => { _sent.AddRange(Sent()); return _sent.Contains(Msg(0x91, 67, 100)); });
 
             _tracks[1].Volume = 50;
+            WaitUntil(() => { _sent.AddRange(Sent()); return _sent.Contains(Msg(0xB0, 7, 40)); });
+            _tracks[2].Volume = 40;
+            _tracks[3].Volume = 30;
             WaitEnd();
             _sent.AddRange(Sent());
 
-            Assert.Equal(new[] { Msg(0xB0, 7, 100), Msg(0x90, 60, 100), Msg(0xB0, 7, 50), Msg(0x80, 60) }, _sent);
+            Assert.Equal(new[] { Msg(0xB0, 7, 80), Msg(0x90, 60, 100), Msg(0x90, 64, 100), Msg(0x91, 67, 100),
+                                 Msg(0xB0, 7, 40), Msg(0xB0, 7, 32), Msg(0xB1, 7, 30), Msg(0x80, 60), Msg(0x80, 64), Msg(0x81, 67) }, _sent);
         }
 
         [Fact]

@@ -332,7 +332,7 @@ namespace raldalia
 
                 foreach (MusicTrackInfo item in this._trackinfo)
                 {
-                    playinfo.TrackVolume.Add(0);
+                    playinfo.TrackVolume.Add(100);
                 }
 
                 while (true)
@@ -403,7 +403,7 @@ namespace raldalia
                                     foreach (MusicTrack item in this._music.MusicTracks)
                                     {
                                         if (item.Channel == this._music.MusicTracks[t].Channel)
-                                            playinfo.TrackVolume[t] = midiinfo.Data[1];
+                                            playinfo.TrackVolume[this._music.MusicTracks.IndexOf(item)] = midiinfo.Data[1];
                                     }
                                     if (this._music.MusicTracks[t].Channel != -1)
                                         this._midiout.SendShortMessage(0xB0, this._music.MusicTracks[t].Channel,
