@@ -265,7 +265,7 @@ namespace PrilaLor
 							break;
 						}
 
-						if(music.MusicTracks[i].Channel == -1) {
+						if(music.MusicTracks[i].Channel == Music.MusicTrack.INVALID_CHANNEL) {
 							music.MusicTracks[i].Channel = evt.Channel;
 						}
 					}

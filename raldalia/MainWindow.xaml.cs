@@ -1289,7 +1289,7 @@ namespace raldalia
             this._cursor_count++;
 
             this._cursorinfo.PosInner = new Point(
-                this._cursorinfo.PosBar.X + 15 + this._cursorinfo.InfoWidth + (this._player.RealTime - this._barinfo.InRealTime[this.Bar].Start) * (this._drawer_info.Info[this.Bar].Width - this._cursorinfo.InfoWidth - 30) / this._barinfo.InRealTime[this.Bar].Length,
+                this._cursorinfo.PosBar.X + MusicScoreDrawer.MARGIN_NOTE + this._cursorinfo.InfoWidth + (this._player.RealTime - this._barinfo.InRealTime[this.Bar].Start) * (this._drawer_info.Info[this.Bar].Width - this._cursorinfo.InfoWidth - MusicScoreDrawer.MARGIN_NOTE * 2) / this._barinfo.InRealTime[this.Bar].Length,
                 this._cursorinfo.PosBar.Y
                 );
 

@@ -405,7 +405,7 @@ namespace raldalia
                                         if (item.Channel == this._music.MusicTracks[t].Channel)
                                             playinfo.TrackVolume[this._music.MusicTracks.IndexOf(item)] = midiinfo.Data[1];
                                     }
-                                    if (this._music.MusicTracks[t].Channel != -1)
+                                    if (this._music.MusicTracks[t].Channel != MusicTrack.INVALID_CHANNEL)
                                         this._midiout.SendShortMessage(0xB0, this._music.MusicTracks[t].Channel,
                                             0x07, (int)((double)playinfo.TrackVolume[t] * this._trackinfo[t].Volume / 100.0) & 0xff);
                                 }
@@ -500,7 +500,7 @@ namespace raldalia
             {
                 if (playinfo.VolumeLast[item.No] != item.Volume)
                 {
-                    if (this._music.MusicTracks[item.No].Channel != -1)
+                    if (this._music.MusicTracks[item.No].Channel != MusicTrack.INVALID_CHANNEL)
                         this._midiout.SendShortMessage(0xB0, this._music.MusicTracks[item.No].Channel,
                             0x07, (int)((double)playinfo.TrackVolume[item.No] * this._trackinfo[item.No].Volume / 100.0) & 0xff);
                     playinfo.VolumeLast[item.No] = item.Volume;

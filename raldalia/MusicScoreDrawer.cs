@@ -346,7 +346,7 @@ namespace raldalia {
 		private void DrawLeftLine(Surface surface, double left, double top, bool doubleline) {
 			surface.DrawLine(left, top, left, top + 33 * Info.DisplayStaffs + MARGIN_STAFF * (Info.DisplayStaffs - 1), BAR_LINETHICKNESS * 2, false);
 			if(doubleline) {
-				surface.DrawLine(left + 4, top, left + 4, top + 33 * Info.DisplayStaffs + MARGIN_STAFF * (Info.DisplayStaffs - 1), BAR_LINETHICKNESS * 2, false);
+				surface.DrawLine(left + MARGIN_LINE2, top, left + MARGIN_LINE2, top + 33 * Info.DisplayStaffs + MARGIN_STAFF * (Info.DisplayStaffs - 1), BAR_LINETHICKNESS * 2, false);
 			}
 		}
 
@@ -831,7 +831,7 @@ namespace raldalia {
 				surface.DrawLine(left, top, left, top + y_max, BAR_LINETHICKNESS * 2, false);
 			}
 			if(left2) {
-				surface.DrawLine(left + 4, top, left + 4, top + y_max, BAR_LINETHICKNESS * 2, false);
+				surface.DrawLine(left + MARGIN_LINE2, top, left + MARGIN_LINE2, top + y_max, BAR_LINETHICKNESS * 2, false);
 			}
 			for(int i = 0; i < 5; ++i) {
 				double y = top + i * BEAM_HALFLINE + 0.5;
@@ -996,7 +996,7 @@ namespace raldalia {
 		}
 
 		private int GetResolution(MusicBar bar) {
-			return bar.TimeNotes * 960 / bar.TimeBase;
+			return bar.TimeNotes * MusicBar.RESOLUTION / bar.TimeBase;
 		}
 
 		public void GetBarPos(int row, int column, int staff, ref double x, ref double y) {

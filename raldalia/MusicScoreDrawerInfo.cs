@@ -62,7 +62,7 @@ namespace raldalia
 
             this.DisplayLines = (int)((this.Height
                                        - this.GetImageInfo("ParenUpper").Height - this.GetImageInfo("ParenLower").Height)
-                                       / (this.HeightPerLine + 100));
+                                       / (this.HeightPerLine + MusicScoreDrawer.MARGIN_STAFFS));
 
             this.Bars = this.Score.Staffs[0].Bars.Count;
 
@@ -233,8 +233,8 @@ namespace raldalia
                     if (this.Bars <= bars_sum + step)
                         break;
 
-                    double minileng = ((this.Width - this.GetImageInfo("ParenUpper").Width) - (sum_cnts * 17)) / step;
-                    if (minileng < 80d)
+                    double minileng = ((this.Width - this.GetImageInfo("ParenUpper").Width) - (sum_cnts * MusicScoreDrawer.COMPONENT_WIDTH)) / step;
+                    if (minileng < MusicScoreDrawer.BAR_MARGIN_MIN)
                     {
                         if (step <= minimum)
                             break;
@@ -247,8 +247,8 @@ namespace raldalia
                 for (int j = 0; j < step; j++)
                 {
                     var li = new BarInfo();
-                    li.Width = ((this.Width - this.GetImageInfo("ParenUpper").Width) - info[step] * 17) / step
-                                + list_cnt[step][j] * 17;
+                    li.Width = ((this.Width - this.GetImageInfo("ParenUpper").Width) - info[step] * MusicScoreDrawer.COMPONENT_WIDTH) / step
+                                + list_cnt[step][j] * MusicScoreDrawer.COMPONENT_WIDTH;
                     li.Clef = list_clef[step][j];
                     li.Key = list_clef[step][j];
                     li.Time = list_time[step][j];
