@@ -25,7 +25,7 @@ namespace raldalia
 {
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
-        private const int CURSOR_SIZE = 5;
+        private const int CURSOR_INTERVAL = 5;
         private volatile BackgroundWorker _draw_worker = null;
         private MusicFileInfo _currentfileinfo;
         public static readonly RoutedUICommand PlayList = new RoutedUICommand();
@@ -263,8 +263,8 @@ namespace raldalia
             this._playerinfo.DataContext = this._player;
 
             // Hook MusicTrack Event
-            MusicTrackInfo.OnInit += new MusicTrackInfo.InitHander(this.MusicTrackInitHandler);
-            MusicTrackInfo.OnFree += new MusicTrackInfo.FreeHander(this.MusicTrackFreeHandler);
+            MusicTrackInfo.OnInit += new MusicTrackInfo.InitHandler(this.MusicTrackInitHandler);
+            MusicTrackInfo.OnFree += new MusicTrackInfo.FreeHandler(this.MusicTrackFreeHandler);
 
             this._MRU.OpenMRU += new MRU.OpenMRUEventHandler(this.OnMRU);
 
@@ -278,7 +278,6 @@ namespace raldalia
         private void ExecOpen(object sender, ExecutedRoutedEventArgs e)
         {
             LogWriter.Instance.Out("MainWindow:ExecOpen:Command Open", LogWriter.LogLevel.levelMore);
-            string filename = "";
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Filter = Properties.Resources.OpenDialogFilter;
             bool? result = dlg.ShowDialog();
@@ -286,8 +285,7 @@ namespace raldalia
             {
                 return;
             }
-            filename = dlg.FileName;
-            this.OpenInternal(filename);
+            this.OpenInternal(dlg.FileName);
         }
 
         private void ExecPrint(object sender, ExecutedRoutedEventArgs e)
@@ -364,12 +362,10 @@ namespace raldalia
         {
             LogWriter.Instance.Out("MainWindow:ExecOption:Command Option", LogWriter.LogLevel.levelMore);
             OptionDialog option = new OptionDialog();
-            uint mido_in = this._player.DeviceIn;
-            uint mido_out = this._player.DeviceOut;
             DrumSettings drumsettings = new DrumSettings(this._drumsettings);
             option.Owner = this;
-            option.MIDI_in = (int)mido_in;
-            option.MIDI_out = (int)mido_out;
+            option.MIDI_in = (int)this._player.DeviceIn;
+            option.MIDI_out = (int)this._player.DeviceOut;
             option.DrumSettings = drumsettings;
             option.OnDefault += new OptionDialog.DefaultHandler(this.OnOptionDefault);
             try
@@ -718,7 +714,7 @@ namespace raldalia
             });
         }
 
-        private void TrackCanCangeDisplay(object sender, MusicTrackInfo.CanChangeDisplayEventArgs e)
+        private void TrackCanChangeDisplay(object sender, MusicTrackInfo.CanChangeDisplayEventArgs e)
         {
             e.Result = true;
             if (e.Enable == false && this._drawer_info.DisplayStaffs == 1)
@@ -748,14 +744,14 @@ namespace raldalia
         {
             if (e.PropertyName == "Volume")
             {
-                int channel = (sender as MusicTrackInfo).No;
+                int no = (sender as MusicTrackInfo).No;
                 for (int i = 0; i < this._music.MusicTracks.Count; i++)
                 {
-                    if (channel != i && 
-                        this._music.MusicTracks[i].Channel == this._music.MusicTracks[channel].Channel &&
-                        this._currentfileinfo.TrackInfos[i].Volume != this._currentfileinfo.TrackInfos[channel].Volume)
+                    if (no != i && 
+                        this._music.MusicTracks[i].Channel == this._music.MusicTracks[no].Channel &&
+                        this._currentfileinfo.TrackInfos[i].Volume != this._currentfileinfo.TrackInfos[no].Volume)
                     {
-                        this._currentfileinfo.TrackInfos[i].Volume = this._currentfileinfo.TrackInfos[channel].Volume;
+                        this._currentfileinfo.TrackInfos[i].Volume = this._currentfileinfo.TrackInfos[no].Volume;
                     }
                 }
             }
@@ -788,7 +784,7 @@ namespace raldalia
         {
             MusicTrackInfo track = sender as MusicTrackInfo;
             track.PropertyChanged += new PropertyChangedEventHandler(this.TrackPropertyChanged);
-            track.CanChangeDisplay += new MusicTrackInfo.CanChangeDisplayEventHandler(this.TrackCanCangeDisplay);
+            track.CanChangeDisplay += new MusicTrackInfo.CanChangeDisplayEventHandler(this.TrackCanChangeDisplay);
             track.CanChangePlayerType += new MusicTrackInfo.CanChangePlayerTypeEventHandler(this.TrackOnCanChangePlayerType);
             track.PropertyChanged += new PropertyChangedEventHandler(this.TrackOnPropertyChanged);
         }
@@ -797,7 +793,7 @@ namespace raldalia
         {
             MusicTrackInfo track = sender as MusicTrackInfo;
             track.PropertyChanged -= new PropertyChangedEventHandler(this.TrackPropertyChanged);
-            track.CanChangeDisplay -= new MusicTrackInfo.CanChangeDisplayEventHandler(this.TrackCanCangeDisplay);
+            track.CanChangeDisplay -= new MusicTrackInfo.CanChangeDisplayEventHandler(this.TrackCanChangeDisplay);
             track.CanChangePlayerType -= new MusicTrackInfo.CanChangePlayerTypeEventHandler(this.TrackOnCanChangePlayerType);
             track.PropertyChanged -= new PropertyChangedEventHandler(this.TrackOnPropertyChanged);
         }
@@ -1210,7 +1206,7 @@ namespace raldalia
                 case MusicPlayer.PlayingState.Playing:
                     this._play.Visibility = Visibility.Collapsed;
                     this._pause.Visibility = Visibility.Visible;
-                    break; ;
+                    break;
                 case MusicPlayer.PlayingState.Pausing:
                     this._play.Visibility = Visibility.Visible;
                     this._pause.Visibility = Visibility.Collapsed;
@@ -1265,23 +1261,23 @@ namespace raldalia
             if (this._redraw || this._cursorinfo.LastBar != this.Bar)
             {
                 int page = 0;
-                int track = 0;
-                int bar = 0;
-                this._drawer_info.GetPosFromBar(this.Bar, ref page, ref track, ref bar);
+                int line = 0;
+                int column = 0;
+                this._drawer_info.GetPosFromBar(this.Bar, ref page, ref line, ref column);
                 int index = page % this._config.DisplayPages;
 
                 this._cursorinfo.PosArea = this._drawer[index].Score.TransformToVisual(this._staffs).Transform(new Point(0, 0));
 
                 double x = 0;
                 double y = 0;
-                this._drawer[index].Drawer.GetBarPos(track, bar, 0, ref x, ref y);
+                this._drawer[index].Drawer.GetBarPos(line, column, 0, ref x, ref y);
                 this._cursorinfo.PosBar = new Point(x, y);
                 this._cursorinfo.InfoWidth = this._drawer[index].Drawer.CalcBarInfoWidth(this._drawer_info.Info[this.Bar].Clef, this._drawer_info.Info[this.Bar].Key, this._drawer_info.Info[this.Bar].Time, this._score.Staffs[0].Bars[this.Bar].Key);
                 this._cursorinfo.LastBar = this.Bar;
             }
 
             // 重い処理なので毎回はしない
-            if (this._redraw == false && this._cursor_count % CURSOR_SIZE != 0)
+            if (this._redraw == false && this._cursor_count % CURSOR_INTERVAL != 0)
             {
                 this._cursor_count++;
                 return;

@@ -63,16 +63,16 @@ namespace raldalia
             get { return this._realtime; }
             set
             {
-                bool flag = false;
+                bool playing = false;
                 if (State == PlayingState.Playing)
                 {
-                    flag = true;
+                    playing = true;
                     this.Pause();
                 }
                 this._realtime = value;
                 if (PropertyChanged != null)
                     PropertyChanged(this, new PropertyChangedEventArgs("RealTime"));
-                if (flag)
+                if (playing)
                     this.Start();
             }
         }

@@ -45,8 +45,8 @@ namespace raldalia
             Height = height;
             TrackInfo = trackinfo;
 
-            double a = (this.Height - this.GetImageInfo("ParenUpper").Height - this.GetImageInfo("ParenLower").Height);
-            this.MaxDisplayStaffs = (int)((a - 33d) / 103d);
+            double staffs_height = (this.Height - this.GetImageInfo("ParenUpper").Height - this.GetImageInfo("ParenLower").Height);
+            this.MaxDisplayStaffs = (int)((staffs_height - 33d) / 103d);
 
             this.Update();
         }
@@ -55,10 +55,10 @@ namespace raldalia
         {
             this.DisplayStaffs = TrackInfo.Where(n => n.IsDisplay).Count();
 
-            double a = this.GetImageInfo("ParenUpper").Height;
-            a += 103 * (this.DisplayStaffs - 1);
-            a += this.GetImageInfo("ParenLower").Height;
-            this.HeightPerLine = (int)a;
+            double height = this.GetImageInfo("ParenUpper").Height;
+            height += 103 * (this.DisplayStaffs - 1);
+            height += this.GetImageInfo("ParenLower").Height;
+            this.HeightPerLine = (int)height;
 
             this.DisplayLines = (int)((this.Height
                                        - this.GetImageInfo("ParenUpper").Height - this.GetImageInfo("ParenLower").Height)

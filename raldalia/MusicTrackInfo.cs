@@ -107,9 +107,9 @@ namespace raldalia
             }
         }
 
-        public delegate void InitHander(object sender, EventArgs e);
-        private static InitHander InitItem;
-        public static event InitHander OnInit {
+        public delegate void InitHandler(object sender, EventArgs e);
+        private static InitHandler InitItem;
+        public static event InitHandler OnInit {
             add { InitItem += value; }
             remove { InitItem -= value; }
         }
@@ -117,9 +117,9 @@ namespace raldalia
         {
             if (InitItem != null) InitItem(item, null);
         }
-        public delegate void FreeHander(object sender, EventArgs e);
-        private static FreeHander FreeItem;
-        public static event FreeHander OnFree {
+        public delegate void FreeHandler(object sender, EventArgs e);
+        private static FreeHandler FreeItem;
+        public static event FreeHandler OnFree {
             add { FreeItem += value; }
             remove { FreeItem -= value; }
         }

@@ -73,17 +73,17 @@ namespace raldalia
 		/// </summary>
 		private void InitMidiInfo()
 		{
-			for (uint xin = Win32MIDI.midiInGetNumDevs(), i = 0; i < xin; i++)
+			for (uint count = Win32MIDI.midiInGetNumDevs(), i = 0; i < count; i++)
 			{
-				Win32MIDI.MIDIINCAPS xincap = new Win32MIDI.MIDIINCAPS();
-				Win32MIDI.midiInGetDevCapsW(i, ref xincap, (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32MIDI.MIDIINCAPS)));
-				this.MIDI_ins.Add(xincap.szPname);
+				Win32MIDI.MIDIINCAPS caps = new Win32MIDI.MIDIINCAPS();
+				Win32MIDI.midiInGetDevCapsW(i, ref caps, (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32MIDI.MIDIINCAPS)));
+				this.MIDI_ins.Add(caps.szPname);
 			}
-			for (uint xout = Win32MIDI.midiOutGetNumDevs(), i = 0; i < xout; i++)
+			for (uint count = Win32MIDI.midiOutGetNumDevs(), i = 0; i < count; i++)
 			{
-				Win32MIDI.MIDIOUTCAPS xoutcap = new Win32MIDI.MIDIOUTCAPS();
-				Win32MIDI.midiOutGetDevCapsW(i, ref xoutcap, (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32MIDI.MIDIOUTCAPS)));
-				this.MIDI_outs.Add(xoutcap.szPname);
+				Win32MIDI.MIDIOUTCAPS caps = new Win32MIDI.MIDIOUTCAPS();
+				Win32MIDI.midiOutGetDevCapsW(i, ref caps, (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(Win32MIDI.MIDIOUTCAPS)));
+				this.MIDI_outs.Add(caps.szPname);
 			}
 		}
 
