@@ -27,7 +27,7 @@ namespace PrilaLor {
 			foreach(XElement section in sections) {
 				var root_items = from e2 in section.Descendants("Item") select e2;
 				foreach (XElement item in root_items) {
-					config.SetString(section.Attribute("Name").Value.ToString(), item.Attribute("Name").Value.ToString(), item.Value.ToString());
+					config.SetString(section.Attribute("Name").Value, item.Attribute("Name").Value, item.Value);
 				}
 			}
 			reader.Close();

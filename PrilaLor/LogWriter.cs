@@ -30,7 +30,7 @@ namespace PrilaLor
 		/// <returns></returns>
         protected bool IsOut(LogLevel level)
         {
-            return this.Level >= level ? true : false;
+            return this.Level >= level;
         }
 		#region プロパティ
 

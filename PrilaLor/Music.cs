@@ -267,12 +267,12 @@ namespace PrilaLor
 
                     if (evt.Event == EventType.typeMeta && evt.Meta == MetaType.typeMeter)
                     {
-                        NotesBases.Add(new KeyValuePair<Int32, KeyValuePair<Int32, Int32>>(tick[jj], new KeyValuePair<Int32, Int32>((Int32)evt.Data[0], (Int32)(Math.Pow(2, evt.Data[1])))));
+                        NotesBases.Add(new KeyValuePair<Int32, KeyValuePair<Int32, Int32>>(tick[jj], new KeyValuePair<Int32, Int32>(evt.Data[0], (Int32)Math.Pow(2, evt.Data[1]))));
                     }
 
                     if (evt.Event == EventType.typeMeta && evt.Meta == MetaType.typeKey)
                     {
-                        Keys.Add(new KeyValuePair<Int32, Int32>(tick[jj], ((SByte)evt.Data[0])));
+                        Keys.Add(new KeyValuePair<Int32, Int32>(tick[jj], (SByte)evt.Data[0]));
                     }
 
                     if (evt.Event == EventType.typeMeta && evt.Meta == MetaType.typeSetTempo)

@@ -26,11 +26,11 @@ namespace raldalia
             {
                 get
                 {
-                    return DramMap.NoToInstrument(_instrumentno);
+                    return DrumMap.NoToInstrument(_instrumentno);
                 }
                 set
                 {
-                    InstrumentNo = DramMap.InstrumentToNo(value);
+                    InstrumentNo = DrumMap.InstrumentToNo(value);
                 }
             }
 
@@ -177,7 +177,7 @@ namespace raldalia
                 root = XElement.Load(xmlReader);
             IEnumerable<DrumMapping> stocks =
                       from el in root.Descendants("DrumMapping")
-                      select new DrumMapping { Instrument = el.Element("Instrument").Value.ToString(), Note = el.Element("Note").Value.ToString(), Type = DrumTypeFromString(el.Element("Type").Value.ToString()) };
+                      select new DrumMapping { Instrument = el.Element("Instrument").Value, Note = el.Element("Note").Value, Type = DrumTypeFromString(el.Element("Type").Value) };
 
             foreach (var s in stocks)
                 Mappings.Add(s);
@@ -267,11 +267,11 @@ namespace raldalia
         }
     }
 
-    public class DramMap
+    public class DrumMap
     {
         private static List<KeyValuePair<string, int>> _map;
         
-        static DramMap()
+        static DrumMap()
         {
             _map = new List<KeyValuePair<string, int>>
             {

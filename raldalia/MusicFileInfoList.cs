@@ -42,16 +42,16 @@ namespace raldalia
 			foreach (var xloaditem in xloadlist)
 			{
 				MusicFileInfo filestat = new MusicFileInfo();
-				filestat.HashValue = xloaditem.Attribute("HashValue").Value.ToString();
-				filestat.Title = xloaditem.Attribute("Title").Value.ToString();
-				filestat.FileName = xloaditem.Attribute("FileName").Value.ToString();
+				filestat.HashValue = xloaditem.Attribute("HashValue").Value;
+				filestat.Title = xloaditem.Attribute("Title").Value;
+				filestat.FileName = xloaditem.Attribute("FileName").Value;
 				IEnumerable<MusicTrackInfo> xloadlist2 = from xx
 														  in xloaditem.Descendants("TrackInfo")
 														 select new MusicTrackInfo()
 														 {
 															 No = Int32.Parse(xx.Element("No").Value),
-															 IsDisplay = xx.Element("IsDisplay").Value.ToString() == "1" ? true : false,
-															 IsMute = xx.Element("IsMute").Value.ToString() == "1" ? true : false,
+															 IsDisplay = xx.Element("IsDisplay").Value == "1",
+															 IsMute = xx.Element("IsMute").Value == "1",
 															 Volume = Int32.Parse(xx.Element("Volume").Value),
 														 };
 				foreach (var xtrack in xloadlist2)
@@ -100,10 +100,10 @@ namespace raldalia
 		/// <param name="newitem">ファイル情報</param>
 		public void UpdateFileInfo(MusicFileInfo newitem)
 		{
-			int xfind = this.Record.ToList().FindIndex(x => x.FileName == newitem.FileName);
-			if (xfind != -1)
+			int index = this.Record.ToList().FindIndex(x => x.FileName == newitem.FileName);
+			if (index != -1)
 			{
-				this.Record.RemoveAt(xfind);
+				this.Record.RemoveAt(index);
 			}
 			this.Record.Add(newitem);
 		}
@@ -118,16 +118,16 @@ namespace raldalia
 		/// <returns>ファイル情報</returns>
 		public MusicFileInfo FindFileInfo(string title, string filename, int tracks, ref bool newitem)
 		{
-			int xfind = this.Record.ToList().FindIndex(x => x.FileName == filename);
-			MusicFileInfo result = (xfind == -1) ? null : (MusicFileInfo)this.Record[xfind];
+			int index = this.Record.ToList().FindIndex(x => x.FileName == filename);
+			MusicFileInfo result = (index == -1) ? null : this.Record[index];
 			HashAlgorithm algo = new SHA1CryptoServiceProvider();
-			byte[] xhash;
+			byte[] hash;
 			using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
 			{
-				xhash = algo.ComputeHash(stream);
+				hash = algo.ComputeHash(stream);
 			}
 			StringBuilder sb = new StringBuilder();
-			foreach (byte b in xhash)
+			foreach (byte b in hash)
 			{
 				sb.AppendFormat("{0:X2}", b);
 			}
@@ -135,7 +135,7 @@ namespace raldalia
 			{
 				// ファイル更新
 				LogWriter.Instance.Out("MIDIFileInfoList:AddFileInfo:Hash not match", LogWriter.LogLevel.levelError);
-				this.Record.RemoveAt(xfind);
+				this.Record.RemoveAt(index);
 				result = null;
 			}
 			if (result == null)
