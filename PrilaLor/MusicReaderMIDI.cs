@@ -101,19 +101,16 @@ namespace PrilaLor
 		/// <param name="reader">ファイルの先頭</param>
 		public void ReadTrack(Music music, Stream reader)
 		{
-            int num_of_byte;
 			// tracks
 			for(int i=0; i<music.MusicTracks.Count; i++) {
                 int sflag = 0, data_size = 0;
 				
 				// MTrk
-                num_of_byte = 4;
-				byte[] header = new byte[num_of_byte];
+				byte[] header = new byte[4];
                 reader.Read(header, 0, header.Count());
 
 				// chank size
-                num_of_byte = 4;
-                int size1 = ReadInt(reader, num_of_byte);
+                int size1 = ReadInt(reader, 4);
 				
 				if(string.Compare(Encoding.ASCII.GetString(header),0,"MTrk",0,4) != 0) {
 					// not for Track Chank...
@@ -127,7 +124,6 @@ namespace PrilaLor
                  //MTrk 以降の文字列から、ここからここまで...という、イベントの切り分けを行い、
                 //music.MusicTracks[i]のEventsにイベント(Music.MusicEvent)を追加している 
                 // events
-                int event_index = 0;
 				while(size1 > data_size) {
 					if(size1 <= data_size) {
 						LogWriter.Instance.Out("MusicReaderMIDI:ReadHeader:Invalid TrackSize:" + size1 + ":" + data_size, LogWriter.LogLevel.levelError);
@@ -294,7 +290,6 @@ namespace PrilaLor
 					}
                     //トラックの配列にイベントを追加
 					music.MusicTracks[i].Events.Add(evt);
-                    event_index++;
 				}
 			}
 		}

@@ -360,10 +360,8 @@ namespace raldalia {
 		}
 
 		private void DrawBar(Surface surface, double left, double top, double width, bool cref, bool key, bool time, bool drawleft, bool left2, bool term, MusicBar bar, List<TieInfo> tieinfo, List<VaInfo> vainfo, int index) {
-			double margin = 0;
-
 			DrawBarInfo(surface, left, top, width, cref, key, time, bar);
-			margin = CalcBarInfoWidth(cref, key, time, bar.Key);
+			double margin = CalcBarInfoWidth(cref, key, time, bar.Key);
 			DrawBarComponents(surface, left + margin, top, width - margin, bar, tieinfo, index);
 			DrawBarLine(surface, left, top, drawleft, left2, term, width);
 			DrawBarVa(surface, left + margin, top, width - margin, bar, vainfo, index);
@@ -962,10 +960,7 @@ namespace raldalia {
 
 		private void DrawNumber(Surface surface, double x, double y, int number, FontSize size) {
 			double width = 0;
-			int digit = 0;
 			for(int n = number; n > 0; n /= 10) {
-				++digit;
-				ImageInfo imginfo = Info.GetImageInfo("Invalid");
 				switch(size) {
 					case FontSize.fontM:
 						width += Info.GetImageInfo("NUM" + (n % 10) + "M").Width;
