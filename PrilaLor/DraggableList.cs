@@ -131,12 +131,12 @@ namespace PrilaLor
                 _removestory.Children.Add(animation);
                 _removeitem = item;
 
-                _removestory.Completed += OnRemoveAnimeCopmpleted;
+                _removestory.Completed += OnRemoveAnimeCompleted;
                 _removestory.Begin();
             }
         }
 
-        private void OnRemoveAnimeCopmpleted(object sender2, EventArgs args)
+        private void OnRemoveAnimeCompleted(object sender, EventArgs args)
         {
             _items.Remove(_removeitem);
             FreeItem(_removeitem);
@@ -147,7 +147,7 @@ namespace PrilaLor
                 ItemChanged();
             }
 
-            _removestory.Completed -= OnRemoveAnimeCopmpleted;
+            _removestory.Completed -= OnRemoveAnimeCompleted;
             _removestory = null;
         }
 
@@ -174,11 +174,11 @@ namespace PrilaLor
                 }
             }
 
-            _removeselectedstory.Completed += OnRemoveSelectedAnimeCopmpleted;
+            _removeselectedstory.Completed += OnRemoveSelectedAnimeCompleted;
             _removeselectedstory.Begin();
         }
 
-        private void OnRemoveSelectedAnimeCopmpleted(object sender2, EventArgs args)
+        private void OnRemoveSelectedAnimeCompleted(object sender, EventArgs args)
         {
             foreach (_T item in _removeselecteditems)
             {
@@ -194,7 +194,7 @@ namespace PrilaLor
                 ItemChanged();
             }
 
-            _removeselectedstory.Completed -= OnRemoveSelectedAnimeCopmpleted;
+            _removeselectedstory.Completed -= OnRemoveSelectedAnimeCompleted;
         }
 
         public Int32 GetItemIndexFromPos(Point pt)
@@ -606,7 +606,7 @@ namespace PrilaLor
             ItemContainerGenerator.StatusChanged -= InsertCompleted;
         }
 
-        void OnInsertCompleted(object sender2, EventArgs args)
+        void OnInsertCompleted(object sender, EventArgs args)
         {
             for (Int32 i = (_drag_item.Containts.Count - 1); i >= 0; i--)
             {

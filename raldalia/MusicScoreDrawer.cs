@@ -216,22 +216,22 @@ namespace raldalia {
 					DrawParen(panel, 0, y + 35 - Info.GetImageInfo("ParenUpper").Height);
 					double right = 0;
 					for(int n = 0; n < Info.BarsPerLine[lineno]; ++n) {
-						bool cref = (n == 0);
-						bool key = false;
+						bool clef = (n == 0);
+						bool time = false;
 						if((Info.Score.Staffs[Info.TrackInfo[0].No].Bars[barno].TimeNotes != timenotes) || (Info.Score.Staffs[Info.TrackInfo[0].No].Bars[barno].TimeBase != timebase)) {
-							key = true;
+							time = true;
 							timenotes = Info.Score.Staffs[Info.TrackInfo[0].No].Bars[barno].TimeNotes;
 							timebase = Info.Score.Staffs[Info.TrackInfo[0].No].Bars[barno].TimeBase;
 						}
 						bool term = (barno == Info.Bars - 1);
 						bool drawleft = (n == 0);
-						bool left2 = (key && (barno != 0));
+						bool left2 = (time && (barno != 0));
 						if(drawleft) {
 							DrawLeftLine(panel, Info.GetImageInfo("ParenUpper").Width, y + 35, left2);
 						}
 						i = 0;
 						foreach(MusicTrackInfo trackinfo in tracks) {
-							DrawBar(surface[i], right, 35, Info.Info[barno].Width, cref, cref, key, drawleft, left2, term, Info.Score.Staffs[trackinfo.No].Bars[barno], tieinfo, vainfo, i);
+							DrawBar(surface[i], right, 35, Info.Info[barno].Width, clef, clef, time, drawleft, left2, term, Info.Score.Staffs[trackinfo.No].Bars[barno], tieinfo, vainfo, i);
 							++i;
 						}
 						right += Info.Info[barno].Width;
@@ -299,19 +299,19 @@ namespace raldalia {
 			};
 		}
 
-		public double CalcBarWidth(bool cref, bool key, bool time, int keyno, int n) {
+		public double CalcBarWidth(bool clef, bool key, bool time, int keyno, int n) {
 			double ret = 0;
 
-			ret += CalcBarInfoWidth(cref, key, time, keyno);
+			ret += CalcBarInfoWidth(clef, key, time, keyno);
 			ret += Info.Info[n].Width;
 
 			return ret;
 		}
 
-		public double CalcBarInfoWidth(bool cref, bool key, bool time, int keyno) {
+		public double CalcBarInfoWidth(bool clef, bool key, bool time, int keyno) {
 			double ret = 0;
 
-			if(cref) {
+			if(clef) {
 				ret += MARGIN_CLEF;
 				ret += (int)(Info.GetImageInfo("GClef").Width * 1.2);
 				ret += MARGIN_CLEF;
@@ -359,15 +359,15 @@ namespace raldalia {
 			}
 		}
 
-		private void DrawBar(Surface surface, double left, double top, double width, bool cref, bool key, bool time, bool drawleft, bool left2, bool term, MusicBar bar, List<TieInfo> tieinfo, List<VaInfo> vainfo, int index) {
-			DrawBarInfo(surface, left, top, width, cref, key, time, bar);
-			double margin = CalcBarInfoWidth(cref, key, time, bar.Key);
+		private void DrawBar(Surface surface, double left, double top, double width, bool clef, bool key, bool time, bool drawleft, bool left2, bool term, MusicBar bar, List<TieInfo> tieinfo, List<VaInfo> vainfo, int index) {
+			DrawBarInfo(surface, left, top, width, clef, key, time, bar);
+			double margin = CalcBarInfoWidth(clef, key, time, bar.Key);
 			DrawBarComponents(surface, left + margin, top, width - margin, bar, tieinfo, index);
 			DrawBarLine(surface, left, top, drawleft, left2, term, width);
 			DrawBarVa(surface, left + margin, top, width - margin, bar, vainfo, index);
 		}
 
-		private void DrawBarInfo(Surface surface, double left, double top, double width, bool cref, bool key, bool time, MusicBar bar) {
+		private void DrawBarInfo(Surface surface, double left, double top, double width, bool clef, bool key, bool time, MusicBar bar) {
 			int[][] yshp = {
 				new [] {0, 3, -1, 2, 5, 1, 4},
 				new [] {2, 5, 1, 4, 7, 3, 6},
@@ -378,7 +378,7 @@ namespace raldalia {
 			};
 			double pos = left;
 			double y = 0;
-			if(cref) {
+			if(clef) {
 				pos += MARGIN_CLEF;
 				ImageInfo imginfo = Info.GetImageInfo("Invalid");
 				switch(bar.Clef) {
