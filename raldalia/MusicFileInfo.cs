@@ -49,7 +49,7 @@ namespace raldalia {
         }
     }
     /// <summary>
-    /// Draggable list for mulsic file info
+    /// Draggable list for music file info
     /// </summary>
     public class DraggableListMusicFileInfo : PrilaLor.DraggableList<MusicFileInfo> {
 

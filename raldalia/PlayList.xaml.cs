@@ -10,7 +10,7 @@ using System.Collections.ObjectModel;
 
 namespace raldalia {
 	/// <summary>
-	/// Logic to shpw playlist
+	/// Logic to show playlist
 	/// </summary>
 	public partial class PlayList : Window {
 		/// <summary>
