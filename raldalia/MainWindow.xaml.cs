@@ -1002,11 +1002,11 @@ namespace raldalia
                 this.UpdateUI();
 
                 this._MRU.UseItem(this._currentfile);
-                JumpPath task = new JumpPath();
-                task.Path = this._currentfile;
-                JumpList.AddToRecentCategory(task);
-                JumpList list2 = JumpList.GetJumpList(Application.Current);
-                list2.Apply();
+                JumpPath path = new JumpPath();
+                path.Path = this._currentfile;
+                JumpList.AddToRecentCategory(path);
+                JumpList jumplist = JumpList.GetJumpList(Application.Current);
+                jumplist.Apply();
 
                 this.Title = Properties.Resources.MainTitle + " - " + (new FileInfo(this._currentfile)).Name;
 
