@@ -75,11 +75,7 @@ namespace PrilaLor
             set;
         }
 
-        Storyboard _removestory;
-        Storyboard _removeselectedstory;
         Storyboard _insertstory;
-        _T _removeitem;
-        List<_T> _removeselecteditems;
 
         DragItem _drag_item = new DragItem();
         int _drag_from = -1;
@@ -104,7 +100,7 @@ namespace PrilaLor
 
         public void RemoveItem(_T item)
         {
-            _removestory = new Storyboard();
+            Storyboard removestory = new Storyboard();
 
             FrameworkElement element = ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement;
             if (element == null)
@@ -128,18 +124,19 @@ namespace PrilaLor
                 Storyboard.SetTarget(animation, element);
                 Storyboard.SetTargetProperty(animation, new PropertyPath("Height"));
 
-                _removestory.Children.Add(animation);
-                _removeitem = item;
+                removestory.Children.Add(animation);
 
-                _removestory.Completed += OnRemoveAnimeCompleted;
-                _removestory.Begin();
+                EventHandler completed = null;
+                completed = (sender, args) => OnRemoveAnimeCompleted(removestory, completed, item);
+                removestory.Completed += completed;
+                removestory.Begin();
             }
         }
 
-        private void OnRemoveAnimeCompleted(object sender, EventArgs args)
+        private void OnRemoveAnimeCompleted(Storyboard removestory, EventHandler completed, _T removeitem)
         {
-            _items.Remove(_removeitem);
-            FreeItem(_removeitem);
+            _items.Remove(removeitem);
+            FreeItem(removeitem);
             Items.Refresh();
 
             if (ItemChanged != null)
@@ -147,18 +144,17 @@ namespace PrilaLor
                 ItemChanged();
             }
 
-            _removestory.Completed -= OnRemoveAnimeCompleted;
-            _removestory = null;
+            removestory.Completed -= completed;
         }
 
         public void RemoveSelectedItem()
         {
-            _removeselectedstory = new Storyboard();
-            _removeselecteditems = new List<_T>();
+            Storyboard removeselectedstory = new Storyboard();
+            List<_T> removeselecteditems = new List<_T>();
 
             foreach (_T item in SelectedItems)
             {
-                _removeselecteditems.Add(item);
+                removeselecteditems.Add(item);
 
                 FrameworkElement element = ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement;
                 if (element != null)
@@ -170,22 +166,23 @@ namespace PrilaLor
                     Storyboard.SetTarget(animation, element);
                     Storyboard.SetTargetProperty(animation, new PropertyPath("Height"));
 
-                    _removeselectedstory.Children.Add(animation);
+                    removeselectedstory.Children.Add(animation);
                 }
             }
 
-            _removeselectedstory.Completed += OnRemoveSelectedAnimeCompleted;
-            _removeselectedstory.Begin();
+            EventHandler completed = null;
+            completed = (sender, args) => OnRemoveSelectedAnimeCompleted(removeselectedstory, completed, removeselecteditems);
+            removeselectedstory.Completed += completed;
+            removeselectedstory.Begin();
         }
 
-        private void OnRemoveSelectedAnimeCompleted(object sender, EventArgs args)
+        private void OnRemoveSelectedAnimeCompleted(Storyboard removeselectedstory, EventHandler completed, List<_T> removeselecteditems)
         {
-            foreach (_T item in _removeselecteditems)
+            foreach (_T item in removeselecteditems)
             {
                 _items.Remove(item);
                 FreeItem(item);
             }
-            _removeselecteditems = null;
 
             Items.Refresh();
 
@@ -194,7 +191,7 @@ namespace PrilaLor
                 ItemChanged();
             }
 
-            _removeselectedstory.Completed -= OnRemoveSelectedAnimeCompleted;
+            removeselectedstory.Completed -= completed;
         }
 
         public Int32 GetItemIndexFromPos(Point pt)
@@ -395,6 +392,10 @@ namespace PrilaLor
             }
 
             _drag_to = GetItemIndexFromPos(e.GetPosition(_parent));
+            if (_drag_to == -1)
+            {
+                e.Effects = DragDropEffects.None;
+            }
         }
 
         void ShowMarker(Point point)

@@ -49,15 +49,14 @@ namespace PrilaLor
 					// 日時
 					DateTime now = DateTime.Now;
 
-					StreamWriter sw = new StreamWriter(_filename, true, Encoding.GetEncoding("UTF-16"));
+					using(StreamWriter sw = new StreamWriter(_filename, true, Encoding.GetEncoding("UTF-16"))) {
+						string str = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}[{6}][{7}] {8}",
+							now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second,
+							Process.GetCurrentProcess().Id, Thread.CurrentThread.ManagedThreadId,
+							message);
 
-					string str = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}[{6}][{7}] {8}",
-						now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second,
-						Process.GetCurrentProcess().Id, Thread.CurrentThread.ManagedThreadId,
-						message);
-
-					sw.WriteLine(str);
-					sw.Close();
+						sw.WriteLine(str);
+					}
 
 				}
 			}catch(Exception) {

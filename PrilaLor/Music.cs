@@ -250,7 +250,10 @@ namespace PrilaLor
                                     MusicTracks[0].Name = Title;
                                     Title = null;
                                 }
-                                MusicTracks[namecount].Name = sjisenc.GetString(evt.Data);
+                                if (namecount < MusicTracks.Count)
+                                {
+                                    MusicTracks[namecount].Name = sjisenc.GetString(evt.Data);
+                                }
                             }
                             namecount += 1;
                         }

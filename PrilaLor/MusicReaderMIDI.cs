@@ -216,7 +216,7 @@ namespace PrilaLor
 						data_length = ReadLength(reader, ref data_size);
 
 					}
-					else if(evt.State == 0xf0) {
+					else if(evt.State == 0xf0 || evt.State == 0xf7) {
 
 						// SysEx
 						evt.Event = Music.EventType.typeSysEx;

@@ -365,7 +365,7 @@ namespace raldalia
                             if (midiinfo.Event == EventType.typeSysEx)
                             {//SysExeならHDRバッファを準備して送信
                                 Win32MIDI.MIDIHDR hdr = new Win32MIDI.MIDIHDR();
-                                byte[] sysex = new byte[] { 0xF0 }.Concat(midiinfo.Data).ToArray();
+                                byte[] sysex = (midiinfo.State == 0xF0 ? new byte[] { 0xF0 } : new byte[0]).Concat(midiinfo.Data).ToArray();
                                 IntPtr ptr = Marshal.AllocCoTaskMem(sysex.Count());
                                 Marshal.Copy(sysex, 0, ptr, sysex.Count());
                                 hdr.lpData = ptr;

@@ -207,10 +207,12 @@ namespace raldalia.Tests
         [Fact]
         public void SysExGoesOutAsALongMessage()
         {
-            Play(Track(Ev(0, 0xF0, 5, 0x7E, 0x7F, 0x09, 0x01, 0xF7), On(0, 0, 60), Off(240, 0, 60)));
+            Play(Track(Ev(0, 0xF0, 5, 0x7E, 0x7F, 0x09, 0x01, 0xF7), Ev(0, 0xF7, 1, 0xFA), On(0, 0, 60), Off(240, 0, 60)));
             WaitEnd();
 
-            Assert.Equal(new[] { 0xF0000006, 0xB70000F0, 0xB700007E, 0xB700007F, 0xB7000009, 0xB7000001, 0xB70000F7, Msg(0x90, 60, 100), Msg(0x80, 60) }, Sent());
+            // an escape (F7) event sends its bytes as they are
+            Assert.Equal(new[] { 0xF0000006, 0xB70000F0, 0xB700007E, 0xB700007F, 0xB7000009, 0xB7000001, 0xB70000F7, 0xF0000001, 0xB70000FA,
+                                 Msg(0x90, 60, 100), Msg(0x80, 60) }, Sent());
         }
     }
 }

@@ -18,7 +18,7 @@ namespace raldalia.Tests
                 Track(Ev(0, new[] { 0xFF, 0x03, title.Length }.Concat(title.Select(b => (int)b)).ToArray()),
                       Tempo(0, 600000), Meter(0, 6, 3), Key(0, -3), Tempo(384, 300000)),
                 Track(Ev(0, new[] { 0xFF, 0x03, name.Length }.Concat(name.Select(b => (int)b)).ToArray()),
-                      On(0, 2, 60), Ev(96, 64, 90), Ev(0, 60, 0), Off(96, 2, 64))));
+                      Ev(0, 0xF7, 2, 0x43, 0xF7), On(0, 2, 60), Ev(96, 64, 90), Ev(0, 60, 0), Off(96, 2, 64))));
 
             Assert.Equal("練習曲", music.Title);
             Assert.Equal(96, music.TimeUnit);
@@ -31,24 +31,30 @@ namespace raldalia.Tests
             Assert.Equal(new KV(0, -3), new KV(music.Keys.Single().Key, music.Keys[0].Value));
 
             // running status: the second and third notes reuse 0x92
-            var notes = music.MusicTracks[1].Events.Where(e => e.Event != Music.EventType.typeMeta).ToList();
+            var notes = music.MusicTracks[1].Events.Where(e => e.Event != Music.EventType.typeMeta && e.Event != Music.EventType.typeSysEx).ToList();
             Assert.Equal(new[] { Music.EventType.typeNoteOn, Music.EventType.typeNoteOn, Music.EventType.typeNoteOn, Music.EventType.typeNoteOff },
                          notes.Select(e => e.Event).ToArray());
             Assert.Equal(new[] { 0x90, 0x90, 0x90, 0x80 }, notes.Select(e => e.State));
             Assert.Equal(new byte[] { 64, 90 }, notes[1].Data);
             Assert.Equal(new byte[] { 60, 0 }, notes[2].Data);
             Assert.Equal(new[] { 0, 96, 0, 96 }, notes.Select(e => e.Delta));
+            // an escape (F7) event keeps its bytes, as a SysEx does
+            Music.MusicEvent escape = music.MusicTracks[1].Events.Single(e => e.Event == Music.EventType.typeSysEx);
+            Assert.Equal(new byte[] { 0x43, 0xF7 }, escape.Data);
         }
 
         [Fact]
         public void Format0FileIsSplitIntoOneTrackPerChannel()
         {
-            Music music = Read(File(0, 480, Track(On(0, 0, 60), On(10, 1, 40), Off(20, 0, 60), Off(30, 1, 40))));
+            // the first name is the title, the next ones name the tracks, and one more than the tracks is left
+            Music music = Read(File(0, 480, Track(Ev(0, 0xFF, 0x03, 1, 'T'), Ev(0, 0xFF, 0x03, 1, 'A'), Ev(0, 0xFF, 0x03, 1, 'B'),
+                                                  On(0, 0, 60), On(10, 1, 40), Off(20, 0, 60), Off(30, 1, 40))));
 
             Assert.Equal(2, music.MusicTracks.Count);
+            Assert.Equal(new[] { "T", "A" }, music.MusicTracks.Select(t => t.Name));
             Assert.Equal(new[] { 0, 1 }, music.MusicTracks.Select(t => t.Channel));
             // each channel's deltas are counted from that channel's previous event
-            Assert.Equal(new[] { 0, 30 }, music.MusicTracks[0].Events.Select(e => e.Delta).Take(2));
+            Assert.Equal(new[] { 0, 30 }, music.MusicTracks[0].Events.Where(e => e.Event != Music.EventType.typeMeta).Select(e => e.Delta).Take(2));
             Assert.Equal(new[] { 10, 50 }, music.MusicTracks[1].Events.Select(e => e.Delta).Take(2));
         }
 
