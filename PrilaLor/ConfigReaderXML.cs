@@ -21,16 +21,17 @@ namespace PrilaLor {
 		/// <param name="config">設定</param>
 		/// <param name="reader">入力ストリーム</param>
 		public void Read(Config config, TextReader reader) {
-			XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-			XElement root = XElement.Load(XmlReader.Create(reader, settings));
-			var sections = from e1 in root.Descendants("Section") select e1;
-			foreach(XElement section in sections) {
-				var root_items = from e2 in section.Descendants("Item") select e2;
-				foreach (XElement item in root_items) {
-					config.SetString(section.Attribute("Name").Value, item.Attribute("Name").Value, item.Value);
+			using (reader) {
+				XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+				XElement root = XElement.Load(XmlReader.Create(reader, settings));
+				var sections = from e1 in root.Descendants("Section") select e1;
+				foreach(XElement section in sections) {
+					var root_items = from e2 in section.Descendants("Item") select e2;
+					foreach (XElement item in root_items) {
+						config.SetString(section.Attribute("Name").Value, item.Attribute("Name").Value, item.Value);
+					}
 				}
 			}
-			reader.Close();
 		}
 	}
 }

@@ -20,18 +20,19 @@ namespace PrilaLor {
 		/// <param name="config">設定</param>
 		/// <param name="writer">出力ストリーム</param>
 		public void Write(Config config, TextWriter writer) {
-			XDocument doc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"));
-			XElement root = new XElement("Config");
-			foreach(KeyValuePair<string, Dictionary<string, string>> value1 in config.GetRoot()) {
-				XElement sect = new XElement("Section", new XAttribute("Name", value1.Key));
-				foreach(KeyValuePair<string, string> value2 in value1.Value) {
-					sect.Add(new XElement("Item", new XAttribute("Name", value2.Key), value2.Value));
+			using (writer) {
+				XDocument doc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"));
+				XElement root = new XElement("Config");
+				foreach(KeyValuePair<string, Dictionary<string, string>> value1 in config.GetRoot()) {
+					XElement sect = new XElement("Section", new XAttribute("Name", value1.Key));
+					foreach(KeyValuePair<string, string> value2 in value1.Value) {
+						sect.Add(new XElement("Item", new XAttribute("Name", value2.Key), value2.Value));
+					}
+					root.Add(sect);
 				}
-				root.Add(sect);
+				doc.Add(root);
+				doc.Save(writer);
 			}
-			doc.Add(root);
-			doc.Save(writer);
-			writer.Close();
 		}
 	}
 }

@@ -171,38 +171,42 @@ namespace raldalia
 
         public void Load( TextReader reader )
         {
-            Mappings.Clear();
-            XElement root;
-            using (XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
-                root = XElement.Load(xmlReader);
-            IEnumerable<DrumMapping> stocks =
-                      from el in root.Descendants("DrumMapping")
-                      select new DrumMapping { Instrument = el.Element("Instrument").Value, Note = el.Element("Note").Value, Type = DrumTypeFromString(el.Element("Type").Value) };
+            using (reader)
+            {
+                Mappings.Clear();
+                XElement root;
+                using (XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
+                    root = XElement.Load(xmlReader);
+                IEnumerable<DrumMapping> stocks =
+                          from el in root.Descendants("DrumMapping")
+                          select new DrumMapping { Instrument = el.Element("Instrument").Value, Note = el.Element("Note").Value, Type = DrumTypeFromString(el.Element("Type").Value) };
 
-            foreach (var s in stocks)
-                Mappings.Add(s);
-            reader.Close();
+                foreach (var s in stocks)
+                    Mappings.Add(s);
+            }
         }
 
         public void Save(TextWriter writer)
         {
-            var doc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"));
-
-            var drumsettings = new XElement("DrumSettings");
-            doc.Add(drumsettings);
-
-            foreach (var s in Mappings)
+            using (writer)
             {
-                var drummap = new XElement("DrumMapping");
-                drummap.Add(new XElement("Instrument", s.Instrument));
-                drummap.Add(new XElement("Note", s.Note));
-                drummap.Add(new XElement("Type", DrumTypeToString(s.Type)));
+                var doc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"));
 
-                drumsettings.Add(drummap);
+                var drumsettings = new XElement("DrumSettings");
+                doc.Add(drumsettings);
+
+                foreach (var s in Mappings)
+                {
+                    var drummap = new XElement("DrumMapping");
+                    drummap.Add(new XElement("Instrument", s.Instrument));
+                    drummap.Add(new XElement("Note", s.Note));
+                    drummap.Add(new XElement("Type", DrumTypeToString(s.Type)));
+
+                    drumsettings.Add(drummap);
+                }
+
+                doc.Save(writer);
             }
-
-            doc.Save(writer);
-            writer.Close();
         }
 
         public void Initialize()

@@ -944,10 +944,11 @@ namespace raldalia
             {
                 this._currentfile = (string)filename;
                 this._music = new Music();
-                FileStream fs = new FileStream(this._currentfile, FileMode.Open);
-                MusicReaderMIDI reader = new MusicReaderMIDI();
-                reader.Read(this._music, fs);
-                fs.Close();
+                using (FileStream fs = new FileStream(this._currentfile, FileMode.Open))
+                {
+                    MusicReaderMIDI reader = new MusicReaderMIDI();
+                    reader.Read(this._music, fs);
+                }
                 MusicAnalyzer analyzer = new MusicAnalyzer();
                 this._score = new MusicScore();
                 this._barinfo = new MusicBarInfo();

@@ -13,13 +13,13 @@ namespace raldalia
         }
         public int GetBarFromTick(int tick) {
             var p = this.InTick.BinarySearch(new Info() { Start = tick, Length = 1, }, new TickComparer<Info>());
-            if (p < 0) p = 0;
+            if (p < 0) p = ~p;
             if (this.InTick.Count <= p) p = this.InTick.Count - 1;
             return p;
         }
         public int GetBarFromRealTime(int realtime) {
             var p = this.InRealTime.BinarySearch(new Info() { Start = realtime, Length = 1 }, new TickComparer<Info>());
-            if (p < 0) p = 0;
+            if (p < 0) p = ~p;
             if (this.InRealTime.Count <= p) p = this.InRealTime.Count - 1;
             return p;
         }

@@ -37,30 +37,32 @@ namespace raldalia
 		/// <param name="reader">ファイル</param>
 		public void Load(TextReader reader)
 		{
-			XElement element = XElement.Load(reader);
-			IEnumerable<XElement> xloadlist = from xx in element.Descendants("FileInfoRecord") select xx;
-			foreach (var xloaditem in xloadlist)
+			using (reader)
 			{
-				MusicFileInfo filestat = new MusicFileInfo();
-				filestat.HashValue = xloaditem.Attribute("HashValue").Value;
-				filestat.Title = xloaditem.Attribute("Title").Value;
-				filestat.FileName = xloaditem.Attribute("FileName").Value;
-				IEnumerable<MusicTrackInfo> xloadlist2 = from xx
-														  in xloaditem.Descendants("TrackInfo")
-														 select new MusicTrackInfo()
-														 {
-															 No = Int32.Parse(xx.Element("No").Value),
-															 IsDisplay = xx.Element("IsDisplay").Value == "1",
-															 IsMute = xx.Element("IsMute").Value == "1",
-															 Volume = Int32.Parse(xx.Element("Volume").Value),
-														 };
-				foreach (var xtrack in xloadlist2)
+				XElement element = XElement.Load(reader);
+				IEnumerable<XElement> xloadlist = from xx in element.Descendants("FileInfoRecord") select xx;
+				foreach (var xloaditem in xloadlist)
 				{
-					filestat.TrackInfos.Add(xtrack);
+					MusicFileInfo filestat = new MusicFileInfo();
+					filestat.HashValue = xloaditem.Attribute("HashValue").Value;
+					filestat.Title = xloaditem.Attribute("Title").Value;
+					filestat.FileName = xloaditem.Attribute("FileName").Value;
+					IEnumerable<MusicTrackInfo> xloadlist2 = from xx
+															  in xloaditem.Descendants("TrackInfo")
+															 select new MusicTrackInfo()
+															 {
+																 No = Int32.Parse(xx.Element("No").Value),
+																 IsDisplay = xx.Element("IsDisplay").Value == "1",
+																 IsMute = xx.Element("IsMute").Value == "1",
+																 Volume = Int32.Parse(xx.Element("Volume").Value),
+															 };
+					foreach (var xtrack in xloadlist2)
+					{
+						filestat.TrackInfos.Add(xtrack);
+					}
+					this.Record.Add(filestat);
 				}
-				this.Record.Add(filestat);
 			}
-			reader.Close();
 		}
 
 		/// <summary>
@@ -69,29 +71,31 @@ namespace raldalia
 		/// <param name="writer"></param>
 		public void Save(TextWriter writer)
 		{
-			XDocument xml = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"));
-			XElement elements = new XElement("FileInfo");
-			xml.Add(elements);
-
-			foreach (var filestat in this.Record)
+			using (writer)
 			{
-				XElement xentry = new XElement("FileInfoRecord");
-				xentry.Add(new XAttribute("Title", filestat.Title));
-				xentry.Add(new XAttribute("FileName", filestat.FileName));
-				xentry.Add(new XAttribute("HashValue", filestat.HashValue));
-				foreach (var track in filestat.TrackInfos)
+				XDocument xml = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"));
+				XElement elements = new XElement("FileInfo");
+				xml.Add(elements);
+
+				foreach (var filestat in this.Record)
 				{
-					XElement xtrack = new XElement("TrackInfo");
-					xtrack.Add(new XElement("No", track.No));
-					xtrack.Add(new XElement("IsDisplay", track.IsDisplay ? "1" : "0"));
-					xtrack.Add(new XElement("IsMute", track.IsMute ? "1" : "0"));
-					xtrack.Add(new XElement("Volume", track.Volume));
-					xentry.Add(xtrack);
+					XElement xentry = new XElement("FileInfoRecord");
+					xentry.Add(new XAttribute("Title", filestat.Title));
+					xentry.Add(new XAttribute("FileName", filestat.FileName));
+					xentry.Add(new XAttribute("HashValue", filestat.HashValue));
+					foreach (var track in filestat.TrackInfos)
+					{
+						XElement xtrack = new XElement("TrackInfo");
+						xtrack.Add(new XElement("No", track.No));
+						xtrack.Add(new XElement("IsDisplay", track.IsDisplay ? "1" : "0"));
+						xtrack.Add(new XElement("IsMute", track.IsMute ? "1" : "0"));
+						xtrack.Add(new XElement("Volume", track.Volume));
+						xentry.Add(xtrack);
+					}
+					elements.Add(xentry);
 				}
-				elements.Add(xentry);
+				xml.Save(writer);
 			}
-			xml.Save(writer);
-			writer.Close();
 		}
 
 		/// <summary>
@@ -120,8 +124,8 @@ namespace raldalia
 		{
 			int index = this.Record.ToList().FindIndex(x => x.FileName == filename);
 			MusicFileInfo result = (index == -1) ? null : this.Record[index];
-			HashAlgorithm algo = new SHA1CryptoServiceProvider();
 			byte[] hash;
+			using (HashAlgorithm algo = new SHA1CryptoServiceProvider())
 			using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
 			{
 				hash = algo.ComputeHash(stream);

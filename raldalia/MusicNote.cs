@@ -41,6 +41,7 @@ namespace raldalia
             {
                 AddStep(copy_from.GetStep(f));
                 SetYPos(f, copy_from.GetYPos(f));
+                SetHeadDir(f, copy_from.GetHeadDir(f));
                 SetSharp(f, copy_from.IsSharp(f));
                 SetFlat(f, copy_from.IsFlat(f));
                 SetNatural(f, copy_from.IsNatural(f));

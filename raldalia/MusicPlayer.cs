@@ -276,12 +276,13 @@ namespace raldalia
         {
             if (this._play_worker != null)
             {
-                this._play_worker.DoWork -= new DoWorkEventHandler(this.PlayThread);
+                BackgroundWorker worker = this._play_worker;
                 this._end_event.Set();
 
                 while (this._play_worker != null)
                 {
                 }
+                worker.DoWork -= new DoWorkEventHandler(this.PlayThread);
             }
 
             if (this._midiout != null)

@@ -78,12 +78,12 @@ namespace raldalia
 			{
 				lock (_inputs)
 				{
-					int i = 0;
+					List<Input> used = new List<Input>();
 					foreach (Input input in _inputs)
 					{
 						if (input.Time < Environment.TickCount - INTIME)
 						{
-							i++;
+							used.Add(input);
 							LogWriter.Instance.Out("Miss:" + input.Note, LogWriter.LogLevel.levelMore);
 							continue;
 
@@ -93,14 +93,18 @@ namespace raldalia
 						if (inx != -1)
 						{
 							_require.RemoveAt(inx);
-							i++;
+							used.Add(input);
 							LogWriter.Instance.Out("Hit:" + input.Note, LogWriter.LogLevel.levelMore);
 							break;
 						}
 					}
-					for (int j = 0; j < i; j++)
+					for (int j = _inputs.Count; j > 0; j--)
 					{
-						_inputs.Dequeue();
+						Input input = _inputs.Dequeue();
+						if (!used.Contains(input))
+						{
+							_inputs.Enqueue(input);
+						}
 					}
 					if (_endevent.WaitOne(0))
 					{

@@ -74,7 +74,7 @@ namespace raldalia
         }
         public bool IsPlay {
             get { return !this._ismute; }
-            set { this._ismute = !value; }
+            set { this.IsMute = !value; }
         }
         private int _volume = 100;
         public int Volume {

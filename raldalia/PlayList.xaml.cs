@@ -86,8 +86,10 @@ namespace raldalia {
 			_fileinfo = fileinfo;
 			this.DataContext = this;			
 			InitializeComponent();
-			DeleteSelectedItem.InputGestures.Add(new KeyGesture(Key.Delete));
-			CloseWindow.InputGestures.Add(new KeyGesture(Key.Escape));
+			if (DeleteSelectedItem.InputGestures.Count == 0) {
+				DeleteSelectedItem.InputGestures.Add(new KeyGesture(Key.Delete));
+				CloseWindow.InputGestures.Add(new KeyGesture(Key.Escape));
+			}
 		}
 
 		/// <summary>

@@ -52,6 +52,8 @@ namespace raldalia.Tests
             Assert.Equal(new[] { 1440, 1440, 960 }, barinfo.InTick.Select(i => i.Length));
             Assert.Equal(new[] { 0, 1500, 3000 }, barinfo.InRealTime.Select(i => i.Start));
             Assert.Equal(new[] { 1500, 1500, 500 }, barinfo.InRealTime.Select(i => i.Length));
+            Assert.Equal(new[] { 0, 1, 2, 2 }, new[] { -1, 1440, 3839, 5000 }.Select(barinfo.GetBarFromTick));
+            Assert.Equal(new[] { 0, 1, 2, 2 }, new[] { -1, 2999, 3000, 9000 }.Select(barinfo.GetBarFromRealTime));
 
             // the track with no notes: one whole rest a bar, as long as the bar
             foreach (MusicBar bar in score.Staffs[0].Bars)

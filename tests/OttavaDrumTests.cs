@@ -90,6 +90,19 @@ namespace raldalia.Tests
             loaded.Load(new StringReader("<DrumSettings><DrumMapping><Instrument>Low Tom</Instrument><Note>H2</Note><Type>Unknown</Type></DrumMapping></DrumSettings>"));
             DrumSettings.DrumMapping unknown = loaded.Mappings.Single();
             Assert.Equal(new object[] { 45, -1, DrumType.Unknown }, new object[] { unknown.InstrumentNo, unknown.NoteNo, unknown.Type });
+
+            // a broken file is left closed, so the settings can be saved over it
+            string file = Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file, "<DrumSettings>");
+                Assert.ThrowsAny<System.Xml.XmlException>(() => loaded.Load(new StreamReader(file)));
+                saved.Save(new StreamWriter(file));
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
     }
 }

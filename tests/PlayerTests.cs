@@ -181,6 +181,35 @@ namespace raldalia.Tests
         }
 
         [Fact]
+        public void NotesPressedAheadAreKeptForTheirTurn()
+        {
+            // track 1 (record): C4 at 50 ms, D4 at 100 ms; both pressed at once, D4 first
+            Music music = Read(File(1, 480, Track(Tempo(0, 100000)), Track(On(240, 0, 60), Off(240, 0, 60), On(0, 0, 62), Off(240, 0, 62))));
+            _player.SetMusic(music);
+            _player.SetTrackInfo(new ObservableCollection<MusicTrackInfo>(music.MusicTracks.Select((t, i) => new MusicTrackInfo { No = i, IsRecord = i == 1 })));
+            _player.Start();
+
+            Assert.Equal(1, winmm_stub_receive(Msg(0x90, 62, 90)));
+            Assert.Equal(1, winmm_stub_receive(Msg(0x90, 60, 90)));
+            WaitEnd();
+        }
+
+        [Fact]
+        public void StopRightAfterStartReturns()
+        {
+            // a player of its own: without the play thread, its Stop would wait for ever
+            var player = new MusicPlayer();
+            Music music = Read(File(1, 480, Track(Tempo(0, 100000)), Track(On(0, 0, 60), Off(4800, 0, 60))));
+            player.SetMusic(music);
+            player.SetTrackInfo(new ObservableCollection<MusicTrackInfo>(music.MusicTracks.Select((t, i) => new MusicTrackInfo { No = i })));
+            for (int i = 0; i < 20; i++)
+            {
+                player.Start();
+                Assert.True(System.Threading.Tasks.Task.Run(() => player.Stop()).Wait(5000), "Stop did not return");
+            }
+        }
+
+        [Fact]
         public void AnyErrorInThePlayThreadIsReportedAndEndsPlaying()
         {
             // a player of its own: without the report, its Stop would wait for the play thread for ever

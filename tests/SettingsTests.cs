@@ -27,6 +27,9 @@ namespace raldalia.Tests
                              new object[] { loaded.WindowX, loaded.WindowY, loaded.WindowWidth, loaded.WindowHeight, loaded.DisplayPages,
                                             loaded.Zoom, loaded.ShowCursor, loaded.MIDIin, loaded.MIDIout, loaded.Volume, loaded.PlayListWidth });
 
+                // a broken file is written anew by the next save
+                System.IO.File.WriteAllText(file, "<Config>");
+                new ConfigRaldalia().Load();
                 saved.WindowWidth = -1;
                 saved.DisplayPages = 3;
                 saved.Save();
@@ -34,6 +37,7 @@ namespace raldalia.Tests
                 loaded.Load();
                 Assert.Equal(773, loaded.WindowWidth);
                 Assert.Equal(1, loaded.DisplayPages);
+                Assert.Equal(1.5, loaded.Zoom);
             }
             finally
             {
@@ -82,6 +86,25 @@ namespace raldalia.Tests
             Assert.Equal(new[] { "Song", "C:\\music\\song.mid", "ABCD" }, new[] { record.Title, record.FileName, record.HashValue });
             Assert.Equal(new object[] { 0, true, false, 100, 1, false, true, 40 },
                          record.TrackInfos.SelectMany(t => new object[] { t.No, t.IsDisplay, t.IsMute, t.Volume }).ToArray());
+
+            // a broken file, and a save that fails, leave the file closed: the next save can write it
+            string file = Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file, "<FileInfo>");
+                Assert.ThrowsAny<System.Xml.XmlException>(() => new MusicFileInfoList().Load(new StreamReader(file)));
+                info.Title = null;
+                Assert.Throws<System.ArgumentNullException>(() => list.Save(new StreamWriter(file)));
+                info.Title = "Song";
+                list.Save(new StreamWriter(file));
+                loaded = new MusicFileInfoList();
+                loaded.Load(new StreamReader(file));
+                Assert.Equal("Song", loaded.Record.Single().Title);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Fact]
