@@ -194,14 +194,21 @@ namespace raldalia.Tests
             WaitEnd();
         }
 
-        [Fact]
-        public void StopRightAfterStartReturns()
+        /// <summary>A player apart from the fixture's, with C4 for 1 s.</summary>
+        private static MusicPlayer OwnPlayer()
         {
-            // a player of its own: without the play thread, its Stop would wait for ever
             var player = new MusicPlayer();
             Music music = Read(File(1, 480, Track(Tempo(0, 100000)), Track(On(0, 0, 60), Off(4800, 0, 60))));
             player.SetMusic(music);
             player.SetTrackInfo(new ObservableCollection<MusicTrackInfo>(music.MusicTracks.Select((t, i) => new MusicTrackInfo { No = i })));
+            return player;
+        }
+
+        [Fact]
+        public void StopRightAfterStartReturns()
+        {
+            // a player of its own: without the play thread, its Stop would wait for ever
+            MusicPlayer player = OwnPlayer();
             for (int i = 0; i < 20; i++)
             {
                 player.Start();
@@ -213,10 +220,7 @@ namespace raldalia.Tests
         public void AnyErrorInThePlayThreadIsReportedAndEndsPlaying()
         {
             // a player of its own: without the report, its Stop would wait for the play thread for ever
-            var player = new MusicPlayer();
-            Music music = Read(File(1, 480, Track(Tempo(0, 100000)), Track(On(0, 0, 60), Off(480, 0, 60))));
-            player.SetMusic(music);
-            player.SetTrackInfo(new ObservableCollection<MusicTrackInfo>(music.MusicTracks.Select((t, i) => new MusicTrackInfo { No = i })));
+            MusicPlayer player = OwnPlayer();
             string error = null;
             var reported = new ManualResetEvent(false);
             player.OnError += (sender, e) => { error = e.Message; reported.Set(); };
